@@ -1,0 +1,9 @@
+using System;
+
+namespace GalaxyMerge.Configs
+{
+    [Serializable]
+    public class EnemyProjectileConfig : Config
+    {
+    }
+}

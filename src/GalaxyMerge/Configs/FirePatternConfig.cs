@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+namespace GalaxyMerge.Configs
+{
+    [Serializable]
+    public class FirePatternConfig : Config
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalaxyMerge.Configs
+{
+    [System.Serializable]
+    public class ProjectileConfig : Config
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+using GalaxyMerge.Utils;
+using UnityEngine;
+
+namespace GalaxyMerge.Controllers
+{
+    public class SlotController : SingletonBehaviour<SlotController>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalaxyMerge {
+	static public class Local {
+		static public string Translate(string key) {
+			return key;
+		}
+	}
+}

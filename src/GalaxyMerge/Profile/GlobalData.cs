@@ -1,0 +1,23 @@
+using UnityEngine;
+
+namespace GalaxyMerge.Profile
+{
+	public class GlobalData : ProfileNode<GlobalData.GlobalDataContainer, GlobalData>
+	{
+		[System.Serializable]
+		public class GlobalDataContainer
+		{
+			public bool RatedApp;
+			public bool UseDevBalance;
+		}
+
+		public override GlobalDataContainer GetDefaultData()
+		{
+			var result = new GlobalDataContainer()
+			{
+				RatedApp = false
+			};
+			return result;
+		}
+	}
+}

@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Numerics;
+using GalaxyMerge.Model;
+using Newtonsoft.Json;
+using UnityEngine;
+
+namespace GalaxyMerge.Profile
+{
+	public static class ProfileManager
+	{
+	    private static ProfileData _data;
+
+	    private const string PREFS_SAVE_KEY = "key";
+	 
+
+	    public static ProfileData Data
+	    {
+	        get
+	        {
+	            if (_data == null)
+	            {
+	                _data = Load();
+	            }
+	            return _data;
+	        }
+	    }
+
+	    private static Dictionary<string, object> NodeDict = new Dictionary<string, object>();
+
+	    public static string GetJson()
+	    {
+	        return JsonConvert.SerializeObject(Data);
+	    }
+
+	    public static void DeleteAll()
+	    {
+	        PlayerPrefs.DeleteKey(PREFS_SAVE_KEY);
+	        PlayerPrefs.Save();
+
+	        NodeDict = new Dictionary<string, object>();
+	        _data = new ProfileData();
+	    }
+
+	    public static void Save()
+	    {
+	        string saveString = GetJson();
+	        PlayerPrefs.SetString(PREFS_SAVE_KEY, saveString);
+	        PlayerPrefs.Save();
+	    }
+
+	    public static T GetNode<T>() where T : class, new()
+	    {
+	        var typeName = typeof(T).Name;
+	        if (NodeDict.ContainsKey(typeName))
+	        {
+	            return NodeDict[typeName] as T;
+	        }
+
+	        if (Data.Dict.ContainsKey(typeName))
+	        {
+	            var node = DeserializeNode<T>(Data.Dict[typeName]);
+	            NodeDict.Add(typeName, node);
+	            return node;
+	        }
+
+	        return default;
+	    }
+
+	    private static string SerializeNode(object node)
+	    {
+	        return JsonConvert.SerializeObject(node);
+	    }
+
+	    private static T DeserializeNode<T>(string json)
+	    {
+	        return JsonUtility.FromJson<T>(json);
+	    }
+
+	    public static void SaveNode<T>(T node) where T : class, new()
+	    {
+	        var typeName = typeof(T).Name;
+	        var nodeJson = SerializeNode(node);
+
+	        if (NodeDict.ContainsKey(typeName))
+	        {
+	            NodeDict[typeName] = node;
+	        }
+	        else
+	        {
+	            NodeDict.Add(typeName, node);
+	        }
+
+	        if (Data.Dict.ContainsKey(typeName))
+	        {
+	            Data.Dict[typeName] = nodeJson;
+	            return;
+	        }
+	        Data.Dict.Add(typeName, nodeJson);
+	    }
+
+	    public static ProfileData Load()
+	    {
+	        if (PlayerPrefs.HasKey(PREFS_SAVE_KEY))
+	        {
+	            var data = JsonConvert.DeserializeObject<ProfileData>(PlayerPrefs.GetString(PREFS_SAVE_KEY));
+	            return data;
+	        }
+	        else
+	        {
+	            return new ProfileData();
+	        }
+	    }
+
+	}
+
+	[Serializable]
+	public class ProfileData
+	{
+	    public string Version;
+	    public Dictionary<string,string> Dict = new Dictionary<string, string>();
+	}
+
+
+	public abstract class ProfileNode<T,T1> where T:class, new() where T1:ProfileNode<T,T1>,new()
+	{
+	    private static T1 _instance;
+	    private static T _data;
+
+		public abstract T GetDefaultData();
+		
+	    public static T Data
+	    {
+	        get
+	        {
+	            if (_instance == null)
+	            {
+	                _instance = new T1();
+	            }
+
+	            if (_data == null)
+	            {
+	                _data = ProfileManager.GetNode<T>();
+	                if (_data == null)
+	                {
+	                    _data = _instance.GetDefaultData();
+	                    Debug.Log("Creating default node: " + typeof(T).Name);
+	                    ProfileManager.SaveNode(_data);
+	                }
+	                return _data;
+	            }
+	            
+	            return _data;
+	        }
+	    }
+
+        public static float GetSecondsSince(string dateTime)
+        {
+            DateTime time;
+            if (!DateTime.TryParse(dateTime, out time)) return -1;
+            return (float)(DateTime.Now - time).TotalSeconds;
+        }
+
+        public static void Save()
+        {
+            if( TutorialData.Data.Step > 7 )
+            {
+			    ProfileManager.SaveNode(Data);
+            }
+        }
+    }
+}

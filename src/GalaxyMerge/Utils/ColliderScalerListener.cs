@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace GalaxyMerge.Utils
+{
+    public class ColliderScalerListener : CameraScalerListener
+    {
+        public override void OnScale(float oldSize, float newSize)
+        {
+            var scale = (float) newSize / (float) oldSize;
+            GetComponent<BoxCollider2D>().transform.localScale *= scale;
+        }
+    }
+}
