@@ -1,4 +1,3 @@
-using GalaxyMerge.Core.ModData;
 using System.Collections.Generic;
 using GalaxyMerge.Utils;
 using SwiftGoogleSheetParser;

@@ -1,12 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using GalaxyMerge.Configs;
-using GalaxyMerge.Model.Modifiers;
 using GalaxyMerge.Profile;
 using GalaxyMerge.View.UI;
-using GalaxyMerge.View.UI.Popups;
-using GalaxyMerge.View.UI.Popups.Shop;
-using GalaxyMerge.View.UI.Popups.Tutorial;
 using SwiftGoogleSheetParser;
 using ZalraTia;
 using UnityEngine;
@@ -90,7 +86,7 @@ namespace GalaxyMerge.Controllers
             _fingerRoutine = StartCoroutine(FingerDragAnim(duration, repeat));
         }
 
-        public void ShowFingerClickAnim(Transform pos, float duration, bool repeat)
+        public void ShowFingerClickAnim(Transform pos, float duration = 1f, bool repeat = false)
         {
             _currentFingerAction = new FingerAction
             {

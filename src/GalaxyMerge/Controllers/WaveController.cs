@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Numerics;
 using GalaxyMerge.Behaviours;
-using GalaxyMerge.Components;
 using GalaxyMerge.Configs;
 using GalaxyMerge.Managers;
 using GalaxyMerge.Profile;
 using GalaxyMerge.Utils;
 using SwiftGoogleSheetParser;
 using UnityEngine;
-using GalaxyMerge.View.UI.Popups.GameOver;
 using GalaxyMerge.Visuals;
 using StateData = GalaxyMerge.Profile.ProfileNode<GalaxyMerge.Profile.WaveData.WaveDataContainer, GalaxyMerge.Profile.WaveData>;
 

@@ -76,7 +76,7 @@ namespace GalaxyMerge.Profile
 			return GetAircraftPriceData(level);
 		}
 
-		public static AircraftState SaveNewAircraft(AircraftConfig config, SlotInfo slot, bool fighting)
+		public static AircraftState SaveNewAircraft(AircraftConfig config, SlotInfo slot, bool fighting = false)
 		{
 			var state = new AircraftState
 			{

@@ -32,7 +32,7 @@ namespace GalaxyMerge.View.UI
             _gemButton.image.SetAlpha(CanBuyForGems() ? 1f : .35f);
             _adButton.image.SetAlpha(GlobalController.Instance.AdsAreReady() ? 1f : .35f);
             _adButton.interactable = GlobalController.Instance.AdsAreReady();
-            _priceText.text = GlobalConfig.Main.AdditionalAircraftGemPrice.ToString();
+            _priceText.text = GlobalConfigManager.Main.AdditionalAircraftGemPrice.ToString();
             _currentAircraftImage.gameObject.SetActive(true);
             _adButton.gameObject.SetActive(true);
             _gemButton.gameObject.SetActive(true);
@@ -41,14 +41,14 @@ namespace GalaxyMerge.View.UI
 
         private bool CanBuyForGems()
         {
-            return ShopManager.Instance.Gems >= GlobalConfig.Main.AdditionalAircraftGemPrice;
+            return ShopManager.Instance.Gems >= GlobalConfigManager.Main.AdditionalAircraftGemPrice;
         }
 
         public void OnBuyForGemsClick()
         {
             if (CanBuyForGems())
             {
-                ShopManager.Instance.Gems -= GlobalConfig.Main.AdditionalAircraftGemPrice;
+                ShopManager.Instance.Gems -= GlobalConfigManager.Main.AdditionalAircraftGemPrice;
                 ShopManager.Instance.SaveProfile();
                 AddPlane();
             }

@@ -32,7 +32,7 @@ namespace GalaxyMerge.View.UI
             var prevConfig = SheetDictionarySingleton<AircraftConfig, AircraftConfigManager>.Instance.GetByLevel(aircraftConfig.Level - 1);
             aircrafts[1].sprite = AircraftController.Instance.GetPrefab(prevConfig).BigSprite;
             aircrafts[2].sprite = AircraftController.Instance.GetPrefab(prevConfig).BigSprite;
-            if (aircraftConfig.Level == GlobalConfig.Main.MaxLevel)
+            if (aircraftConfig.Level == GlobalConfigManager.Main.MaxLevel)
             {
                 aircrafts[3].gameObject.SetActive(false);
             }

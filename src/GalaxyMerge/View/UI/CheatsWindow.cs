@@ -1,5 +1,6 @@
 using System;
 using GalaxyMerge.Controllers;
+using GalaxyMerge.Managers;
 using GalaxyMerge.Profile;
 using UnityEngine;
 

@@ -21,7 +21,7 @@ namespace GalaxyMerge.View.UI
         protected override void OnShow()
         {
             base.OnShow();
-            _versionText.text = Application.version + "." + GlobalConfig.Main.Version;
+            _versionText.text = Application.version + "." + Managers.GlobalConfigManager.Main.Version;
         }
 
     }

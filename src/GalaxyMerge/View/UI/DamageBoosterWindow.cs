@@ -1,4 +1,3 @@
-using Galaxy;
 using GalaxyMerge.Configs;
 using GalaxyMerge.Managers;
 using GalaxyMerge.UI;

@@ -1,4 +1,3 @@
-using Galaxy;
 using GalaxyMerge.Utils;
 using System;
 using System.Collections;

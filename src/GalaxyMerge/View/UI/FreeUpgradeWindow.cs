@@ -1,4 +1,3 @@
-using Galaxy;
 using GalaxyMerge.Configs;
 using GalaxyMerge.Controllers;
 using GalaxyMerge.Managers;

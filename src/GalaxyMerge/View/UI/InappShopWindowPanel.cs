@@ -1,7 +1,6 @@
-using Galaxy.UI;
 using GalaxyMerge.Configs;
 using GalaxyMerge.Managers;
-using GalaxyMerge.Profile.AdsData;
+using AdsDataContainer = GalaxyMerge.Profile.AdsData;
 using GalaxyMerge.Utils;
 using ZalraTia;
 using System;

@@ -1,4 +1,3 @@
-using Galaxy;
 using GalaxyMerge.Controllers;
 using GalaxyMerge.Managers;
 using GalaxyMerge.Utils;

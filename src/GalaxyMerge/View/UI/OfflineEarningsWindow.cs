@@ -1,7 +1,7 @@
 using GalaxyMerge.Configs;
 using GalaxyMerge.Controllers;
 using GalaxyMerge.Managers;
-using GalaxyMerge.Profile.ShopData;
+using ShopDataContainer = GalaxyMerge.Profile.ShopData;
 using GalaxyMerge.Utils;
 using System;
 using System.Collections;

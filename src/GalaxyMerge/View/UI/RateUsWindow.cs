@@ -1,6 +1,6 @@
 using GalaxyMerge.Managers;
-using GalaxyMerge.Profile.GlobalData;
-using GalaxyMerge.Profile.ShopData;
+using GlobalDataContainer = GalaxyMerge.Profile.GlobalData;
+using ShopDataContainer = GalaxyMerge.Profile.ShopData;
 using GalaxyMerge.Utils;
 using System;
 using System.Collections.Generic;

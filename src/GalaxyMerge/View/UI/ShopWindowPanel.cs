@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using GalaxyMerge.Controllers;
 using GalaxyMerge.Profile;
-using GalaxyMerge.Profile.ShopData;
+using static GalaxyMerge.Profile.ShopData;
 using GalaxyMerge.Utils;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,0 +1,13 @@
+namespace GalaxyMerge.Behaviours
+{
+    public enum AircraftAction
+    {
+        IsInSlot,
+        IsFighting,
+        IsOffScreen,
+        IsManuallyControlled,
+        IsInBox,
+        Appearing,
+        Idle
+    }
+}

@@ -1,0 +1,5 @@
+namespace ZalraTia {
+    public interface IMergingItemsFactory {
+        IMergeItem Create(int level, SlotInfo slot);
+    }
+}

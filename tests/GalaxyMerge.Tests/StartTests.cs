@@ -1,0 +1,58 @@
+using System.Numerics;
+using GalaxyMerge.Controllers;
+using GalaxyMerge.Managers;
+using GalaxyMerge.Profile;
+using GalaxyMerge.View.UI;
+using Xunit;
+
+namespace GalaxyMerge.Tests
+{
+    /// <summary>J1 (start) and J33 (the profile saved at quit and loaded at the next start).</summary>
+    public class StartTests
+    {
+        [Fact]
+        public void J1_StartShowsTheHudAndTheTutorialThenTheFirstWaveBegins()
+        {
+            var game = new TestGame();
+
+            Assert.False(Window.Get<LoadingWindow>().IsShown);
+            Assert.True(Window.Get<DialogueWindow>().IsShown);
+            Assert.Equal(0, TutorialData.Data.Step);
+            Assert.Null(WaveController.Instance.CurrentWave);
+
+            WaveController.Instance.CanSpawnWave = true;
+            game.Run("wait 4");
+            Assert.NotNull(WaveController.Instance.CurrentWave);
+        }
+
+        [Fact]
+        public void J1_WithTheTutorialDoneTheFirstWaveBeginsAfterTheStartDelay()
+        {
+            var game = new TestGame();
+            Window.Get<CheatsWindow>().MarkTutorialCompleted();
+            game.Run("quit");
+
+            game = new TestGame(game.Folder);
+            Assert.False(Window.Get<DialogueWindow>().IsShown);
+            game.Run("wait 4");
+            Assert.NotNull(WaveController.Instance.CurrentWave);
+        }
+
+        [Fact]
+        public void J33_TheProfileSavedAtQuitIsLoadedAtTheNextStart()
+        {
+            var game = new TestGame();
+            Window.Get<CheatsWindow>().MarkTutorialCompleted();
+            game.Run("click MergeController.OnBuyClick", "wait 1");
+            BigInteger gold = ShopManager.Instance.Gold;
+            Assert.True(gold < 100);
+            Assert.Single(AircraftController.Instance.Aircrafts);
+            game.Run("quit");
+
+            new TestGame(game.Folder);
+            Assert.Equal(gold, ShopManager.Instance.Gold);
+            Assert.Single(AircraftController.Instance.Aircrafts);
+            Assert.Equal(1, AircraftController.Instance.Aircrafts[0].Level);
+        }
+    }
+}
