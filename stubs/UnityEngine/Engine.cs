@@ -3,7 +3,9 @@
 //
 // Hooks for the physics / input / camera / command-reader files (all internal, in UnityEngine.Headless.Engine):
 //   Engine.GameObjects                        every live GameObject, in creation order (read-only list)
-//   Engine.AllComponents()                    every live component of every live GameObject
+//   Engine.AllComponents()                    every live component of every live GameObject (a new list)
+//   Engine.ActiveComponents()                 the same for GameObjects active in the hierarchy only (much cheaper
+//                                             with many inactive prefabs and pooled objects)
 //   GameObject.m_components                   the components of one GameObject (Transform first)
 //   Engine.SendMessage(go, "Name", arg)       calls method "Name" (found up the base chain, private too; 0 or 1
 //                                             parameter) on every MonoBehaviour of go, enabled or not; errors logged
@@ -28,11 +30,31 @@ namespace UnityEngine.Headless
 
         internal static IReadOnlyList<GameObject> GameObjects => s_gameObjects;
 
-        internal static IEnumerable<Component> AllComponents()
+        internal static List<Component> AllComponents()
         {
-            foreach (GameObject go in s_gameObjects.ToArray())
-                foreach (Component c in go.m_components.ToArray())
-                    if (!c.m_destroyed) yield return c;
+            var result = new List<Component>();
+            foreach (GameObject go in s_gameObjects)
+                foreach (Component c in go.m_components)
+                    if (!c.m_destroyed) result.Add(c);
+            return result;
+        }
+
+        // The components of every GameObject active in the hierarchy (inactive subtrees skipped whole), in hierarchy order.
+        internal static List<Component> ActiveComponents()
+        {
+            var result = new List<Component>();
+            foreach (GameObject go in s_gameObjects)
+                if (go.m_transform.m_parent == null) AddActive(go, result);
+            return result;
+        }
+
+        private static void AddActive(GameObject go, List<Component> result)
+        {
+            if (!go.m_activeSelf || go.m_destroyed) return;
+            foreach (Component c in go.m_components)
+                if (!c.m_destroyed) result.Add(c);
+            foreach (Transform child in go.m_transform.m_children)
+                AddActive(child.m_gameObject, result);
         }
 
         internal static void Register(GameObject go) => s_gameObjects.Add(go);
@@ -215,14 +237,40 @@ namespace UnityEngine.Headless
             if (Invoke(mb, "Start", null) is IEnumerator routine) mb.StartCoroutine(routine);
         }
 
-        private static void RunMessage(string name)
+        // The per-frame messages of one type, looked up once.
+        internal sealed class FrameMessages
+        {
+            internal Action<MonoBehaviour> FixedUpdate, Update, LateUpdate;
+        }
+
+        private static readonly Dictionary<Type, FrameMessages> s_frameMessages = new Dictionary<Type, FrameMessages>();
+
+        private static FrameMessages MessagesOf(MonoBehaviour mb)
+        {
+            if (mb.m_messages != null) return mb.m_messages;
+            Type type = mb.GetType();
+            if (!s_frameMessages.TryGetValue(type, out FrameMessages m))
+                s_frameMessages[type] = m = new FrameMessages
+                {
+                    FixedUpdate = GetAction(type, "FixedUpdate"), Update = GetAction(type, "Update"), LateUpdate = GetAction(type, "LateUpdate"),
+                };
+            return mb.m_messages = m;
+        }
+
+        // Start where due, then the message (null: Start only) on every enabled behaviour of an active object.
+        private static void RunMessage(Func<FrameMessages, Action<MonoBehaviour>> pick)
         {
             foreach (MonoBehaviour mb in s_behaviours.ToArray())
             {
+                if (!mb.m_awoken) continue;
+                Action<MonoBehaviour> action = pick == null ? null : pick(MessagesOf(mb));
+                if (mb.m_started && action == null) continue;
                 if (!IsLive(mb)) continue;
                 EnsureStarted(mb);
-                if (!IsLive(mb)) continue;
-                if (name != null) Call(mb, name);
+                if (action == null || !IsLive(mb)) continue;
+                try { action(mb); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+                catch (Exception e) { Debug.LogException(e); }
             }
         }
 
@@ -238,16 +286,16 @@ namespace UnityEngine.Headless
                 Time.s_inFixedStep = true;
                 try
                 {
-                    RunMessage("FixedUpdate");
+                    RunMessage(m => m.FixedUpdate);
                     try { Physics2D.Simulate(step); }
                     catch (Exception e) { Debug.LogException(e); }
                 }
                 finally { Time.s_inFixedStep = false; }
             }
-            RunMessage("Update");
+            RunMessage(m => m.Update);
             TickCoroutines();
             TickInvokes();
-            RunMessage("LateUpdate");
+            RunMessage(m => m.LateUpdate);
             try { Input.EndFrame(); }
             catch (Exception e) { Debug.LogException(e); }
             FlushDestroys();

@@ -11,6 +11,7 @@ namespace UnityEngine
         internal bool m_awoken;
         internal bool m_started;
         internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
+        internal Engine.FrameMessages m_messages;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 
