@@ -262,7 +262,7 @@ namespace UnityEngine
         // Called by the player loop after the FixedUpdate messages of each fixed step.
         internal static void Simulate(float dt)
         {
-            foreach (Component c in Engine.AllComponents())
+            foreach (Component c in Engine.ActiveComponents())
                 if (c is Rigidbody2D body && body.m_gameObject.activeInHierarchy) body.Step(dt);
 
             var shapes = new List<Shape>(Shapes(AllLayers));
@@ -329,7 +329,7 @@ namespace UnityEngine
 
         private static IEnumerable<Shape> Shapes(int layerMask)
         {
-            foreach (Component c in Engine.AllComponents())
+            foreach (Component c in Engine.ActiveComponents())
                 if (c is Collider2D col && col.Live && (layerMask & (1 << col.m_gameObject.layer)) != 0) yield return col.GetShape();
         }
 
