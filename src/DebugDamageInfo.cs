@@ -69,7 +69,7 @@ public class DebugDamageInfo : SingletonBehaviour<DebugDamageInfo>
         idealDPS.gameObject.SetActive(true);
         currentDPS.gameObject.SetActive(true);
         totalGold.gameObject.SetActive(true);
-        gameObject.SetActive(false);
+        gameObject.SetActive(true);
     }
 
     private void Update()

@@ -126,7 +126,9 @@ namespace GoogleMobileAds.Api
 
 	public class RewardBasedVideoAd : StandInAd
 	{
-		public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
+		// One shared object, as the SDK's, kept across scene loads with its handlers; a new one (no handlers,
+		// nothing loaded) only after Player.Reset, which stands for a new process (see NextFrame.OnDestroy).
+		public static RewardBasedVideoAd Instance { get; private set; } = new RewardBasedVideoAd();
 
 		public event EventHandler<Reward> OnAdRewarded;
 
@@ -137,6 +139,8 @@ namespace GoogleMobileAds.Api
 		public void LoadAd(AdRequest request, string adUnitId) => Load(adUnitId);
 
 		public void Show() => ShowFullScreen(true);
+
+		internal static void Renew() => Instance = new RewardBasedVideoAd();
 
 		protected override void OnRewarded()
 		{
@@ -160,6 +164,9 @@ namespace GoogleMobileAds.Api
 			}
 			_host.StartCoroutine(AfterAFrame(action));
 		}
+
+		// The host is kept across scene loads, so only Player.Reset destroys it.
+		private void OnDestroy() => RewardBasedVideoAd.Renew();
 
 		private static IEnumerator AfterAFrame(Action action)
 		{

@@ -520,7 +520,7 @@ namespace GalaxyMerge.Behaviours
                 var aircraftMovementConfig = AircraftMovementConfigManager.Main;
                 bool hasEnemy = TargetEnemy && !TargetEnemy.Dead;
                 var targetPosX = hasEnemy ? TargetEnemy.Position.x : FightingPoint.x;
-                var targetPosY = hasEnemy ? TargetEnemy.Slot.transform.position.y + EnemyOffsetY : FightingPoint.y;
+                var targetPosY = hasEnemy ? TargetEnemy.Slot.transform.position.y - EnemyOffsetY : FightingPoint.y;
                 var target = new Vector2(targetPosX, targetPosY);
 
                 _velocity = Vector3.Lerp(_velocity, target - globalPos, Time.deltaTime * aircraftMovementConfig.Inertia);

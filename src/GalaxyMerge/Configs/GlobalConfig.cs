@@ -9,6 +9,7 @@ namespace GalaxyMerge.Configs
         public SerializedBigInteger StartGems;
         public int Version;
         public string ApplicationVersion;
+        public string ContactEmail;
 
         public float BossCooldown = 30;
         public float WaveStartDelay = 3;

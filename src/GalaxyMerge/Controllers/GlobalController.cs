@@ -216,14 +216,12 @@ namespace GalaxyMerge.Controllers
         }
 
         /// <summary>
-        /// The gold the fighting aircraft earn from the last save (or now, if none) until the given
-        /// time, at most OfflineEarningsMaxHours, times OfflineEarningsMultiplier.
+        /// The gold the fighting aircraft earn from now until the given time (a time warp's hours, the
+        /// gold a notification promises), times OfflineEarningsMultiplier.
         /// </summary>
         public BigInteger CalculateEarnings(DateTime until)
         {
-            float sinceSave = Mathf.Max(ShopData.GetSecondsSince(ShopData.Data.LastSessionTime), 0f);
-            float seconds = sinceSave + (float)(until - DateTime.Now).TotalSeconds;
-            return GetEarnings(Mathf.Clamp(seconds, 0f, GlobalConfigManager.Main.OfflineEarningsMaxHours * 3600f));
+            return GetEarnings(Mathf.Max((float)(until - DateTime.Now).TotalSeconds, 0f));
         }
 
         // Gold is the hp of destroyed enemies, so gold per second is the fighting aircraft's DPS.

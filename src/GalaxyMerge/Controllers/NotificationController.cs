@@ -95,6 +95,7 @@ namespace GalaxyMerge.Controllers
                     Debug.Log("Canceled notification of type " + type);
                 }
             }
+            NotificationData.Data.Notifications.RemoveAll(notification => notification.notificationType == type);
         }
     }
 }

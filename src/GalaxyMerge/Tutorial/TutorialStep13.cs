@@ -82,6 +82,7 @@ namespace GalaxyMerge.Tutorial
       _boosterWindow.OnWindowClosed -= CompleteStep;
       completed = true;
       WaveController.Instance.CanSpawnWave = true;
+      BoosterController.Instance.StopBooster = false;
 
       TutorialController.Instance.StopFingerAnim();
     }

@@ -1,8 +1,8 @@
 /*
  * Drives Google Mobile Ads for banner, interstitial and rewarded ads. Init starts the SDK, hooks
- * the shared rewarded instance and loads each configured unit. ReadyToShow records the unit it was
- * asked about and Show records the placement; the close handler later reads both to choose the
- * analytics event and to reload the same type. A failed load is retried after three seconds, and a
+ * the shared rewarded instance and loads each configured unit. Show records the unit and the
+ * placement; the close handler later reads both to choose the analytics event and to reload the
+ * same type. A failed load is retried after three seconds, and a
  * banner shows itself as soon as it loads. The reward event sets finishedRewarded, and the close
  * handler reads it and then clears it.
  */
@@ -59,7 +59,8 @@ namespace Swift.Ads
         /// </summary>
         public override void Show(AdUnit unit, AdPlaces adPlace)
         {
-            // Kept for the analytics event sent when this ad closes.
+            // Kept for the analytics event sent and the reload done when this ad closes.
+            _lastAdUnit = unit;
             _lastAdPlace = adPlace;
             
             Debug.Log("Admob Showing " + unit.Type);
@@ -103,12 +104,8 @@ namespace Swift.Ads
 
         public override bool ReadyToShow(AdUnit unit)
         {
-            // In the editor every unit reports ready, and _lastAdUnit is not updated.
+            // In the editor every unit reports ready.
             if (Application.isEditor) return true;
-            
-            // Ad.Show calls this just before Show, so this records the unit that HandleOnAdClosed
-            // later reports and reloads.
-            _lastAdUnit = unit;
             
             switch (unit.Type)
             {

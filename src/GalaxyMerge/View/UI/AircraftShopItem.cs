@@ -1,7 +1,9 @@
+using System;
 using GalaxyMerge.Behaviours;
 using GalaxyMerge.Configs;
 using GalaxyMerge.Controllers;
 using GalaxyMerge.Managers;
+using GalaxyMerge.Profile;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -35,6 +37,18 @@ namespace GalaxyMerge.View.UI
 
         protected override void OnItemPurchaseSuccess(PurchaseMethod<AircraftConfig> purchaseMethod)
         {
+            // Once every FreeUpgradeFrequency minutes the bought aircraft comes with the offer to upgrade
+            // it by FreeUpgradeLevelsAmount levels, up to the highest level reached; the offer delivers it.
+            int upgradedLevel = Item.Level + GlobalConfigManager.Main.FreeUpgradeLevelsAmount;
+            if (upgradedLevel <= ShopData.Data.HighestAircraftLevel &&
+                ShopData.GetSecondsSince(ShopData.Data.LastFreeUpgradeTime) > GlobalConfigManager.Main.FreeUpgradeFrequency * 60)
+            {
+                ShopData.Data.LastFreeUpgradeTime = DateTime.Now.ToString();
+                AircraftData.UpgradeAircraftPrice(Item);
+                Window.Get<FreeUpgradeWindow>().Show(Item, AircraftConfigManager.Instance.GetByLevel(upgradedLevel));
+                return;
+            }
+
             AircraftController.Instance.BuyAircraft(Item);
         }
     }

@@ -83,16 +83,16 @@ namespace GalaxyMerge.View.UI
             {
                 DailyLoginData.Data.CurrentStreak = 1;
             }
-            if (DailyLoginData.Data.CurrentDay >= SheetDictionarySingleton<DailyLoginConfig, DailyLoginConfigManager>.Instance.Items.Count)
-            {
-                DailyLoginData.Data.CurrentDay = 1;
-            }
             ReceiveDailyReward();
             DateTime lastDate = DateTime.Now;
             lastDate = lastDate.AddHours(-DateTime.Now.Hour);
             lastDate = lastDate.AddMinutes(-DateTime.Now.Minute);
             DailyLoginData.Data.LastLoginDate = lastDate.ToString();
             DailyLoginData.Data.CurrentDay++;
+            if (DailyLoginData.Data.CurrentDay > SheetDictionarySingleton<DailyLoginConfig, DailyLoginConfigManager>.Instance.Items.Count)
+            {
+                DailyLoginData.Data.CurrentDay = 1;
+            }
             DailyLoginData.Save();
         }
 

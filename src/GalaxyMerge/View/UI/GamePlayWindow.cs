@@ -21,9 +21,14 @@ namespace GalaxyMerge.View.UI
         public Button HidehangarButton;
         public Button DailyLoginButton;
 
+        [SerializeField] private TMP_Text _creditsText;
+        [SerializeField] private TMP_Text _gemsText;
+
         protected override void Init()
         {
             base.Init();
+            ShopManager.Instance.OnGoldAmountChanged += gold => _creditsText.text = gold.ToPrettyString();
+            ShopManager.Instance.OnGemAmountChanged += gems => _gemsText.text = gems.ToPrettyString();
             Parallax.Instance.OnPlanetsAppear += Window.HideActiveWindows;
             Parallax.Instance.OnPlanetsDisappear += Show;
         }

@@ -42,7 +42,7 @@ namespace GalaxyMerge.View.UI
         {
             _gemDoublePriceText.text = GlobalConfigManager.Main.OfflineEarningsGemDoublePrice.ToString();
             _gemDoubleMultiplierText.text = "x " + GlobalConfigManager.Main.OfflineEarningsGemDoubleMultiplier;
-            _gemsDoubleButton.image.SetAlpha(ShopDataContainer.Data.Gems.GetValue() >= GlobalConfigManager.Main.OfflineEarningsGemDoublePrice ? 1 : _disabledButtonAlpha);
+            _gemsDoubleButton.image.SetAlpha(ShopManager.Instance.Gems >= GlobalConfigManager.Main.OfflineEarningsGemDoublePrice ? 1 : _disabledButtonAlpha);
             _amount = amount;
             _maxAmount = maxAmount;
 
@@ -100,7 +100,7 @@ namespace GalaxyMerge.View.UI
                 return;
             }
 
-            if (ShopDataContainer.Data.Gems.GetValue() >= GlobalConfigManager.Main.OfflineEarningsGemDoublePrice)
+            if (ShopManager.Instance.Gems >= GlobalConfigManager.Main.OfflineEarningsGemDoublePrice)
             {
                 ShopManager.Instance.Gems -= GlobalConfigManager.Main.OfflineEarningsGemDoublePrice;
                 DoubleAmount(GlobalConfigManager.Main.OfflineEarningsGemDoubleMultiplier);

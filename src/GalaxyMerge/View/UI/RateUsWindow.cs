@@ -102,6 +102,9 @@ namespace GalaxyMerge.View.UI
 
         private void Vote()
         {
+            Application.OpenURL("https://play.google.com/store/apps/details?id=" + Application.identifier);
+            GlobalDataContainer.Data.RatedApp = true;
+            GlobalDataContainer.Save();
         }
     }
 }

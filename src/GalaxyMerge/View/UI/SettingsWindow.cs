@@ -86,6 +86,7 @@ namespace GalaxyMerge.View.UI
 
         private void SendEmail()
         {
+            Application.OpenURL("mailto:" + GlobalConfigManager.Main.ContactEmail);
         }
 
         public void ToggleMusic()

@@ -1,0 +1,237 @@
+using System;
+using System.Linq;
+using System.Numerics;
+using GalaxyMerge.Behaviours;
+using GalaxyMerge.Configs;
+using GalaxyMerge.Controllers;
+using GalaxyMerge.Managers;
+using GalaxyMerge.Profile;
+using GalaxyMerge.View.UI;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace GalaxyMerge.Tests
+{
+    /// <summary>
+    /// Shops and currencies: J3, J17, J18, J21, J22, J23 and the HUD's gold and gems, then the purchase
+    /// guards (too little currency, a locked level, an ad not ready).
+    /// </summary>
+    public class ShopTests
+    {
+        /// <summary>A player past the tutorial (100 gold, 10 gems), restarted, with this highest level.</summary>
+        private static TestGame Veteran(int highest)
+        {
+            var game = new TestGame();
+            Window.Get<CheatsWindow>().MarkTutorialCompleted();
+            game.Run("quit");
+            game = new TestGame(game.Folder);
+            ShopData.Data.HighestAircraftLevel = highest;
+            return game;
+        }
+
+        private static UpgradesWindow Shop => Window.Get<UpgradesWindow>();
+
+        private static AircraftShopItem Row(int level) => Shop.AircraftShopWindowPanel.Items.Find(i => i.Item.Level == level);
+
+        private static int Interstitials => Debug.Lines.Count(l => l.Contains("[Ads] interstitial shown"));
+
+        [Fact]
+        public void J3_AnUnlockedLevelIsBoughtForGoldAndArrivesInABox()
+        {
+            var game = Veteran(1);
+            game.Run("tap GamePlayWindow/ShopButton", "click AircraftShopItem.OnBuyClick", "wait 0.5");
+
+            Assert.Equal(50, ShopManager.Instance.Gold);
+            AircraftBehaviour aircraft = Assert.Single(AircraftController.Instance.Aircrafts);
+            Assert.Equal(1, aircraft.Level);
+            Assert.True(AircraftController.Instance.Merger.GetContainer(aircraft).Locked);
+            Assert.Equal(54, AircraftData.GetCurrentGoldPrice(Row(1).Item));
+            Assert.Contains("GamePlayWindow/_creditsText: 50", game.Run("screen"));
+
+            game.Run("wait 4");
+            Assert.False(AircraftController.Instance.Merger.GetContainer(aircraft).Locked);
+        }
+
+        [Fact]
+        public void J3_AfterTheCooldownTheOfferedAircraftIsFreeForARewardedAd()
+        {
+            var game = Veteran(2);
+            ShopData.Data.LastAircraftForAdWatchTime = DateTime.Now.AddMinutes(-1).ToString();
+            game.Run("tap GamePlayWindow/ShopButton", "wait 0.5");
+            Assert.True(Row(1).CanBuyForFree());
+
+            Row(1).OnBuyClick();
+            game.Run("wait 0.5");
+
+            Assert.Equal(100, ShopManager.Instance.Gold);
+            Assert.Equal(1, Assert.Single(AircraftController.Instance.Aircrafts).Level);
+            Assert.False(Row(1).CanBuyForFree());
+        }
+
+        [Fact]
+        public void J17_AnUpgradeOfEachOfTheFiveTypesIsBoughtForGoldAndApplies()
+        {
+            var game = Veteran(1);
+            game.Run("click CheatsWindow.AddGold", "tap GamePlayWindow/ShopButton", "tap UpgradesWindow/UpgradesTab");
+            var items = Shop.UpgradeShopWindowPanel.Items.ToList();
+            Assert.Equal(5, items.Select(i => i.Item.UpgradeType).Distinct().Count());
+
+            foreach (UpgradeShopItem item in items)
+            {
+                BigInteger gold = ShopManager.Instance.Gold, price = UpgradeData.GetCurrentPrice(item.Item);
+                item.OnBuyClick();
+                Assert.Equal(gold - price, ShopManager.Instance.Gold);
+                Assert.Equal(0, UpgradeData.GetUpgradeData(item.Item).Level);
+                Assert.True(UpgradeData.GetCurrentPrice(item.Item) > price);
+                Assert.True(UpgradeData.GetCurrentMultiplier(item.Item) > 0);
+            }
+
+            Assert.True(AircraftBehaviour.GetDPS(1000) > 1000);
+            Assert.True(AircraftBehaviour.GetFireRate(1f) < 1f);
+        }
+
+        [Fact]
+        public void J18_ATimewarpCostsItsGemsAndGivesItsHoursOfEarningsAtOnce()
+        {
+            var game = Veteran(1);
+            game.Run("click MergeController.OnBuyClick", "wait 0.5", "drag Slot0 BattleArea", "wait 0.5", "click CheatsWindow.AddGems");
+            AircraftBehaviour fighter = Assert.Single(AircraftController.Instance.ActiveAircrafts);
+            game.Run("tap GamePlayWindow/TimewarpButton", "wait 0.5");
+            TimewarpShopItem warp = Window.Get<TimewarpShopWindowPanel>().Items.Single(i => i.Item.Hours == 12);
+            BigInteger gold = ShopManager.Instance.Gold, gems = ShopManager.Instance.Gems;
+
+            warp.OnBuyClick();
+
+            Assert.Equal(gems - warp.Item.Price, ShopManager.Instance.Gems);
+            // The row counts its hours from when it was set up, up to a second or two before.
+            BigInteger perSecond = AircraftBehaviour.GetDPS(fighter.Config.DPS.GetValue()).MultiplyByFloat(GlobalConfigManager.Main.OfflineEarningsMultiplier);
+            Assert.InRange(ShopManager.Instance.Gold - gold, perSecond * (12 * 3600 - 2), perSecond * 12 * 3600);
+        }
+
+        [Fact]
+        public void J21_ABoughtAircraftComesWithTheFreeUpgradeOfferAndGemsUpgradeIt()
+        {
+            var game = Veteran(3);
+            game.Run("click CheatsWindow.AddGold", "tap GamePlayWindow/ShopButton", "click AircraftShopItem.OnBuyClick", "wait 0.5");
+            Assert.True(Window.Get<FreeUpgradeWindow>().IsShown);
+            Assert.Empty(AircraftController.Instance.Aircrafts);
+
+            game.Run("click FreeUpgradeWindow.OnUpgradeForGemsClick", "tap FreeUpgradeWindow/CloseButton", "wait 0.5");
+            Assert.Equal(10 - GlobalConfigManager.Main.FreeUpgradeGemPrice, ShopManager.Instance.Gems);
+            Assert.Equal(1 + GlobalConfigManager.Main.FreeUpgradeLevelsAmount, Assert.Single(AircraftController.Instance.Aircrafts).Level);
+
+            // The next offer waits FreeUpgradeFrequency minutes: this one is delivered at once.
+            game.Run("tap GamePlayWindow/ShopButton", "click AircraftShopItem.OnBuyClick", "wait 0.5");
+            Assert.False(Window.Get<FreeUpgradeWindow>().IsShown);
+            Assert.Equal(2, AircraftController.Instance.Aircrafts.Count);
+        }
+
+        [Fact]
+        public void J22_InappRowsShowTheirPricesAndAnUnpaidPurchaseGivesNothing()
+        {
+            var game = Veteran(1);
+            game.Run("tap GamePlayWindow/IapButton", "wait 0.5");
+            Assert.Contains("_priceText: 0.99 USD", game.Run("screen"));
+
+            foreach (InappShopItem item in Window.Get<InappShopWindowPanel>().Items)
+            {
+                item.OnBuyClick();
+            }
+
+            Assert.Equal(10, ShopManager.Instance.Gems);
+            Assert.False(AdsData.Data.adsDisabled);
+        }
+
+        [Fact]
+        public void J22_APaidPurchaseAddsGemsOrTurnsInterstitialsOff()
+        {
+            var game = Veteran(1);
+            game.Run("tap GamePlayWindow/IapButton", "wait 0.5");
+            var items = Window.Get<InappShopWindowPanel>().Items;
+            InappShopItem gems = items.First(i => i.Item.InappType == InappType.Gems);
+            StandInStore.Paid = true;
+            try
+            {
+                gems.OnBuyClick();
+                items.Single(i => i.Item.InappType == InappType.NoAds).OnBuyClick();
+            }
+            finally
+            {
+                StandInStore.Paid = false;
+            }
+
+            Assert.Equal(10 + (int)gems.Item.Value, ShopManager.Instance.Gems);
+            Assert.True(AdsData.Data.adsDisabled);
+            int shown = Interstitials;
+            for (int i = 0; i < GlobalConfigManager.Main.ShopOpensToShowInterstitial; i++)
+            {
+                game.Run("tap GamePlayWindow/ShopButton", "tap UpgradesWindow/CloseButton", "wait 0.5");
+            }
+
+            Assert.Equal(shown, Interstitials);
+        }
+
+        [Fact]
+        public void J23_EveryNthShopCloseShowsAnInterstitial()
+        {
+            var game = Veteran(1);
+            int shown = Interstitials, every = GlobalConfigManager.Main.ShopOpensToShowInterstitial;
+            for (int i = 1; i <= 2 * every; i++)
+            {
+                game.Run("tap GamePlayWindow/ShopButton", "tap UpgradesWindow/CloseButton", "wait 0.5");
+                Assert.Equal(shown + i / every, Interstitials);
+            }
+        }
+
+        [Fact]
+        public void TooLittleGoldOrGemsBuysNothingAndChargesNothing()
+        {
+            var game = Veteran(1);
+            game.Run("tap GamePlayWindow/ShopButton", "click AircraftShopItem.OnBuyClick", "click AircraftShopItem.OnBuyClick", "wait 0.5");
+            Assert.Equal(50, ShopManager.Instance.Gold);
+            Assert.Single(AircraftController.Instance.Aircrafts);
+
+            game.Run("tap UpgradesWindow/UpgradesTab");
+            Shop.UpgradeShopWindowPanel.Items[0].OnBuyClick();
+            Assert.Equal(50, ShopManager.Instance.Gold);
+            Assert.Equal(-1, UpgradeData.GetUpgradeData(Shop.UpgradeShopWindowPanel.Items[0].Item).Level);
+
+            game.Run("tap UpgradesWindow/CloseButton", "tap GamePlayWindow/TimewarpButton", "wait 0.5");
+            Window.Get<TimewarpShopWindowPanel>().Items.Single(i => i.Item.Hours == 12).OnBuyClick();
+            Assert.Equal(10, ShopManager.Instance.Gems);
+            Assert.Equal(50, ShopManager.Instance.Gold);
+        }
+
+        [Fact]
+        public void ALockedLevelOrOneNotSoldForGoldCannotBeBought()
+        {
+            var game = Veteran(1);
+            game.Run("click CheatsWindow.AddGold", "tap GamePlayWindow/ShopButton");
+            BigInteger gold = ShopManager.Instance.Gold;
+            Assert.False(Row(2).HasActiveMethods);
+            Row(2).OnBuyClick();
+
+            ShopData.Data.HighestAircraftLevel = 3;
+            Shop.UpdateShopItems();
+            Assert.True(Row(2).HasActiveMethods);
+            Row(2).OnBuyClick();
+            game.Run("wait 0.5");
+
+            Assert.Equal(gold, ShopManager.Instance.Gold);
+            Assert.Empty(AircraftController.Instance.Aircrafts);
+        }
+
+        [Fact]
+        public void WithTheAdNotReadyTheOfferedRowIsNotFreeAndCostsGold()
+        {
+            var game = Veteran(2);
+            ShopData.Data.LastAircraftForAdWatchTime = DateTime.Now.ToString();
+            game.Run("tap GamePlayWindow/ShopButton", "wait 0.5");
+            Assert.False(Row(1).CanBuyForFree());
+
+            Row(1).OnBuyClick();
+            Assert.Equal(50, ShopManager.Instance.Gold);
+        }
+    }
+}
