@@ -212,7 +212,7 @@ namespace UnityEngine.Headless
             {
                 if (go.m_destroyed || !go.activeInHierarchy || go.transform is RectTransform) continue;
                 var sr = go.GetComponent<SpriteRenderer>();
-                if (sr != null && sr.enabled && sr.sprite != null)
+                if (sr != null && sr.enabled && sr.sprite != null && sr.color.a > 0f)
                     lines.Add(Path(go) + " [" + sr.sprite.name + "] at " + P(go.transform.position));
             }
             return lines.Count == 0 ? "(nothing on screen)" : string.Join(Environment.NewLine, lines);

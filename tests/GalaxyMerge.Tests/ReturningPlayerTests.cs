@@ -65,9 +65,10 @@ namespace GalaxyMerge.Tests
             var game = new TestGame(Returning(10));
             BigInteger gold = ShopManager.Instance.Gold;
             game.Run("wait 1", "tap OfflineEarningsWindow/CloseButton");
-            AssertNear(Earned(4), ShopManager.Instance.Gold - gold);
+            AssertNear(Earned(GlobalConfigManager.Main.OfflineEarningsMaxHours), ShopManager.Instance.Gold - gold);
 
-            new TestGame(Returning(0.5));
+            // Away half the delay.
+            new TestGame(Returning(GlobalConfigManager.Main.OfflineEarningsDelayMinutes / 120.0));
             Assert.False(Window.Get<OfflineEarningsWindow>().IsShown);
         }
 

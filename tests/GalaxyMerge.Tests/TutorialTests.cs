@@ -123,7 +123,7 @@ namespace GalaxyMerge.Tests
             BigInteger gold = ShopManager.Instance.Gold;
             game.Run("tap UpgradesTab", "wait 1");
             Assert.Equal(gold + 10000, ShopManager.Instance.Gold);
-            game.Run("click UpgradeShopItem.OnBuyClick", "wait 1", "tap UpgradesWindow/CloseButton", "wait 1");
+            game.Run("tap UpgradeGoldPurchaseMethod/BuyButton", "wait 1", "tap UpgradesWindow/CloseButton", "wait 1");
             Assert.Equal(10, TutorialData.Data.Step);
             Assert.False(Window.Get<UpgradesWindow>().IsShown);
 
@@ -140,7 +140,8 @@ namespace GalaxyMerge.Tests
             WaitFor(game, () => Dialogue == "Captain, use energy crystals to power up weapons!", 30);
             game.Run("tap DialogueWindow/CloseButton", "wait 1", "tap DamageBoosterButton", "wait 1");
             Assert.True(Window.Get<DamageBoosterWindow>().BlockExit);
-            game.Run("click DamageBoosterWindow.OnBuyForGemsClick", "wait 1", "tap DamageBoosterWindow/CloseButton");
+            WaitFor(game, () => FingerShown && Finger.position == Window.Get<DamageBoosterWindow>().GemButton.transform.position, 3);
+            game.Run("tap GemButton", "wait 1", "tap DamageBoosterWindow/CloseButton");
             WaitFor(game, () => TutorialData.Data.Step == 12, 40);
 
             WaitFor(game, () => Dialogue == "What is it flying over there?", 30);
@@ -148,8 +149,9 @@ namespace GalaxyMerge.Tests
             WaitFor(game, () => FingerShown && Finger.position == BoosterController.Instance.Drop.position, 5);
             game.Run("tap BoosterDrop", "wait 1");
             Assert.True(Window.Get<BoosterWindow>().IsShown);
-            game.Run("tap BoosterWindow/CloseButton", "wait 1");
+            game.Run("tap ActivationButton", "wait 1");
             Assert.True(TutorialData.Data.Completed);
+            Assert.NotEmpty(BoosterController.Instance.ActiveBoosters);
             Assert.True(BoosterController.Instance.CanSpawnBooster);
             Assert.True(MergeController.Instance.CanBuySuggested);
 
