@@ -40,7 +40,7 @@ namespace GalaxyMerge.Tests
             Assert.True(condition(), "not reached in " + seconds + " s");
         }
 
-        // The waves before the wave with this number pass as they did: the next wave to start is this one.
+        // Skips the waves in between (the profile's wave counter moves on): the next wave to start is this one.
         private static void SkipToWave(int number)
         {
             Assert.Null(WaveController.Instance.CurrentWave);
@@ -101,6 +101,7 @@ namespace GalaxyMerge.Tests
         [Fact]
         public void J27_StepsNineToThirteenFromASavedStepEightCompleteTheTutorial()
         {
+            // A profile saved at step 8 with two strong planes (steps 1-8 are played in the test above).
             var game = new TestGame();
             TutorialData.Data.Step = 8;
             TutorialData.Save();
@@ -161,7 +162,7 @@ namespace GalaxyMerge.Tests
             Assert.NotEqual(BoosterController.Instance.transform.Find("BoosterStart").position, BoosterController.Instance.Drop.position);
         }
 
-        // A restarted game with the tutorial done and level-1 planes in the first slots, each player's own.
+        // A game restarted with the tutorial done and that many level-1 planes in the first slots.
         private static TestGame DoneTutorialWith(int planes)
         {
             var game = new TestGame();
