@@ -41,7 +41,7 @@ namespace GalaxyMerge.Tests
         [Fact]
         public void DownloadReplacesItemsWithParsedRows()
         {
-            using var server = new SheetServer(SheetsFolder());
+            using var server = new SheetServer();
             var upgrades = UpgradeConfigManager.Instance;
             var inapps = InappConfigManager.Instance;
             var oldUrls = (SheetUrl(upgrades), SheetUrl(inapps));
@@ -126,51 +126,6 @@ namespace GalaxyMerge.Tests
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             return port;
-        }
-
-        private static string SheetsFolder([CallerFilePath] string thisFile = "")
-        {
-            for (var dir = new DirectoryInfo(Path.GetDirectoryName(thisFile)); dir != null; dir = dir.Parent)
-            {
-                var sheets = Path.Combine(dir.FullName, "stubs", "sheets");
-                if (Directory.Exists(sheets)) return sheets;
-            }
-            throw new DirectoryNotFoundException("stubs/sheets");
-        }
-
-        // The sheet service in a few lines: serves the CSV files of a folder on a free loopback port.
-        private sealed class SheetServer : IDisposable
-        {
-            private readonly HttpListener _listener = new HttpListener();
-            public readonly string Url = $"http://127.0.0.1:{FreePort()}/";
-
-            public SheetServer(string folder)
-            {
-                _listener.Prefixes.Add(Url);
-                _listener.Start();
-                Task.Run(() =>
-                {
-                    while (_listener.IsListening)
-                    {
-                        HttpListenerContext context;
-                        try { context = _listener.GetContext(); }
-                        catch (Exception) { return; }
-                        var file = Path.Combine(folder, Path.GetFileName(context.Request.Url.AbsolutePath));
-                        if (File.Exists(file))
-                        {
-                            context.Response.ContentType = "text/csv";
-                            context.Response.OutputStream.Write(File.ReadAllBytes(file));
-                        }
-                        else
-                        {
-                            context.Response.StatusCode = 404;
-                        }
-                        context.Response.Close();
-                    }
-                });
-            }
-
-            public void Dispose() => _listener.Close();
         }
     }
 }
