@@ -260,5 +260,24 @@ namespace GalaxyMerge.Tests
             enemy.Damage(new GunStats(stats) { CritChance = 1f }, enemy.Position, enemy.Position);
             Assert.Equal(stats.Damage.MultiplyByFloat(stats.CritAmount), hp - enemy.CurrentHp);
         }
+
+        [Fact]
+        public void J12_HigherLevelsFireLasersRailGunsAndSpheresThatHitTheEnemies()
+        {
+            // Each plane alone (together the strongest one-shots every enemy); a gun (a sphere) keeps the time of its last hit.
+            foreach ((int level, Type part, string lastHit) in new[] { (8, typeof(LaserGun), "_prevDamageTime"),
+                         (12, typeof(RailGun), "_prevDamageTime"), (16, typeof(SphereBehaviour), "_currCd") })
+            {
+                var game = Veteran(strong: true);
+                AircraftController.Instance.BuyAircraft(AircraftConfigManager.Instance.GetByLevel(level));
+                game.Run("tap Slot0", "wait 1", "drag Slot0 BattleArea", "wait 0.5");
+                var parts = Assert.Single(AircraftController.Instance.ActiveAircrafts).GetComponentsInChildren<UnityEngine.MonoBehaviour>().Where(part.IsInstanceOfType).ToList();
+                Assert.NotEmpty(parts);
+
+                var field = part.GetField(lastHit, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                Until(() => parts.Any(p => (float)field.GetValue(p) > 0), 10);
+                Assert.DoesNotContain(UnityEngine.Debug.Lines, line => line.StartsWith("ERROR"));
+            }
+        }
     }
 }
