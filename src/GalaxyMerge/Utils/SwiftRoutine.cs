@@ -73,10 +73,7 @@ namespace GalaxyMerge.Utils
         public static void WaitForMainThread(Action action)
         {
             MainThreadQueue.Enqueue(action);
-            if (_host == null)
-            {
-                _ = Host;
-            }
+            _ = Host;
         }
 
         /// <summary>
