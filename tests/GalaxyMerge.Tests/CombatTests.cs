@@ -25,14 +25,9 @@ namespace GalaxyMerge.Tests
         {
             if (!Profiles.TryGetValue(strong, out string folder))
             {
-                var first = new TestGame();
-                first.Run("click CheatsWindow.MarkTutorialCompleted");
-                if (strong)
-                {
-                    first.Run("click CheatsWindow.AddGold", "click CheatsWindow.UnlockAllAircrafts");
-                }
-                first.Run("quit");
-                Profiles[strong] = folder = first.Folder;
+                Profiles[strong] = folder = TestGame.PastTheTutorial(strong
+                    ? game => game.Run("click CheatsWindow.AddGold", "click CheatsWindow.UnlockAllAircrafts")
+                    : null).Folder;
             }
 
             string copy = Directory.CreateTempSubdirectory("galaxymerge").FullName;

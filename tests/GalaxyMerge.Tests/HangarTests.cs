@@ -25,9 +25,7 @@ namespace GalaxyMerge.Tests
 
         private static TestGame Veteran(bool rich = false)
         {
-            var game = new TestGame();
-            game.Run("click CheatsWindow.MarkTutorialCompleted", "quit");
-            game = new TestGame(game.Folder);
+            var game = TestGame.PastTheTutorial();
             if (rich)
             {
                 game.Run("click CheatsWindow.AddGold");

@@ -24,10 +24,7 @@ namespace GalaxyMerge.Tests
         // A player past the tutorial with one aircraft fighting, who has just quit; played once, copied per test.
         private static readonly Lazy<string> Veteran = new Lazy<string>(() =>
         {
-            var game = new TestGame();
-            Window.Get<CheatsWindow>().MarkTutorialCompleted();
-            game.Run("quit");
-            game = new TestGame(game.Folder);
+            var game = TestGame.PastTheTutorial();
             game.Run("click MergeController.OnBuyClick", "wait 1", "drag Slot0 BattleArea", "wait 1", "quit");
             return game.Folder;
         });

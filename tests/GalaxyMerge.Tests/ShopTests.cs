@@ -22,10 +22,7 @@ namespace GalaxyMerge.Tests
         /// <summary>A player past the tutorial (100 gold, 10 gems), restarted, with this highest level.</summary>
         private static TestGame Veteran(int highest)
         {
-            var game = new TestGame();
-            Window.Get<CheatsWindow>().MarkTutorialCompleted();
-            game.Run("quit");
-            game = new TestGame(game.Folder);
+            var game = TestGame.PastTheTutorial();
             ShopData.Data.HighestAircraftLevel = highest;
             return game;
         }

@@ -28,11 +28,7 @@ namespace GalaxyMerge.Tests
         [Fact]
         public void J1_WithTheTutorialDoneTheFirstWaveBeginsAfterTheStartDelay()
         {
-            var game = new TestGame();
-            Window.Get<CheatsWindow>().MarkTutorialCompleted();
-            game.Run("quit");
-
-            game = new TestGame(game.Folder);
+            var game = TestGame.PastTheTutorial();
             Assert.False(Window.Get<DialogueWindow>().IsShown);
             game.Run("wait 4");
             Assert.NotNull(WaveController.Instance.CurrentWave);

@@ -35,6 +35,19 @@ namespace GalaxyMerge.Tests
             Assert.True(Started, "GlobalController did not finish initialising");
         }
 
+        /// <summary>
+        /// A player past the tutorial: a new game that the cheat marks completed, then whatever play
+        /// does, a quit, and the game started again from that folder.
+        /// </summary>
+        public static TestGame PastTheTutorial(Action<TestGame> play = null)
+        {
+            var game = new TestGame();
+            game.Run("click CheatsWindow.MarkTutorialCompleted");
+            play?.Invoke(game);
+            game.Run("quit");
+            return new TestGame(game.Folder);
+        }
+
         public static bool Started => WindowsManager.Instance != null && Window.Get<GamePlayWindow>().IsShown;
 
         /// <summary>The commands in turn through the host's command reader; what each did, a line each.</summary>

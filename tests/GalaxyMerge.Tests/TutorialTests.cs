@@ -165,15 +165,13 @@ namespace GalaxyMerge.Tests
         // A game restarted with the tutorial done and that many level-1 planes in the first slots.
         private static TestGame DoneTutorialWith(int planes)
         {
-            var game = new TestGame();
-            Window.Get<CheatsWindow>().MarkTutorialCompleted();
-            for (int i = 0; i < planes; i++)
+            var game = TestGame.PastTheTutorial(first =>
             {
-                AircraftController.Instance.AddAircraftToSlot(AircraftConfigManager.Instance.GetByLevel(1), AircraftController.Instance.Merger.GetSlot(i), out _);
-            }
-
-            game.Run("quit");
-            game = new TestGame(game.Folder);
+                for (int i = 0; i < planes; i++)
+                {
+                    AircraftController.Instance.AddAircraftToSlot(AircraftConfigManager.Instance.GetByLevel(1), AircraftController.Instance.Merger.GetSlot(i), out _);
+                }
+            });
             // No free aircraft drops in while the hints are watched.
             ShopManager.Instance.GetFreeDrop = false;
             return game;
