@@ -48,8 +48,8 @@ namespace GalaxyMerge.Tests
             var game = new TestGame();
             var cheats = Window.Get<CheatsWindow>();
             cheats.MarkTutorialCompleted();
-            string[] closeTheShopThrice = Enumerable.Repeat(new[] { "click UpgradesWindow.Show", "click UpgradesWindow.Hide" }, 3)
-                .SelectMany(c => c).Append("wait 0.5").ToArray();
+            string[] closeTheShopThrice = Enumerable.Repeat(new[] { "click UpgradesWindow.Show", "click UpgradesWindow.Hide", "wait 1" }, 3)
+                .SelectMany(c => c).ToArray();
             game.Run(closeTheShopThrice);
             Assert.Equal(1, Count("[Ads] interstitial shown"));
             Assert.Equal(1, Count("[Ads] interstitial closed"));

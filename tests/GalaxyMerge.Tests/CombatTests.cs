@@ -179,7 +179,7 @@ namespace GalaxyMerge.Tests
             var plane = AircraftController.Instance.Aircrafts[0];
             BigInteger damage = Damage(plane);
 
-            game.Run("tap DamageBoosterButton", "click DamageBoosterWindow.OnBuyForAdClick", "wait 1.5");
+            game.Run("tap DamageBoosterButton", "tap DamageBoosterWindow/AdButton", "wait 1.5");
             Assert.Equal(2f, DamageBoosterManager.Instance.CurrentMultiplier);
             Assert.Equal(damage * 2, Damage(plane));
             FastUntil(() => DamageBoosterManager.Instance.CurrentMultiplier == 1f, GlobalConfigManager.Main.DamageBoosterAdTime);
@@ -187,13 +187,13 @@ namespace GalaxyMerge.Tests
 
             BigInteger gems = ShopManager.Instance.Gems;
             int price = GlobalConfigManager.Main.DamageBoosterGemPrice;
-            game.Run("click DamageBoosterWindow.OnBuyForGemsClick", "wait 1.5");
+            game.Run("tap DamageBoosterWindow/GemButton", "wait 1.5");
             Assert.Equal(gems - price, ShopManager.Instance.Gems);
             Assert.Equal(damage * 3, Damage(plane));
 
             ShopManager.Instance.Gems = price - 1;
             float time = DamageBoosterManager.Instance.CurrentTime;
-            game.Run("click DamageBoosterWindow.OnBuyForGemsClick", "wait 1.5");
+            game.Run("tap DamageBoosterWindow/GemButton", "wait 1.5");
             Assert.Equal(new BigInteger(price - 1), ShopManager.Instance.Gems);
             Assert.True(DamageBoosterManager.Instance.CurrentTime < time);
         }

@@ -174,13 +174,13 @@ namespace GalaxyMerge.Tests
             game.Run("drag Slot4 BattleArea");
             Assert.True(Window.Get<AdditionalPlaneWindow>().IsShown);
             Assert.Equal(4, Aircrafts.ActiveAircrafts.Count);
-            game.Run("click AdditionalPlaneWindow.OnBuyForGemsClick", "wait 0.5");
+            game.Run("tap AdditionalPlaneWindow/_gemButton", "wait 0.5");
             Assert.Equal(5, Aircrafts.ActiveAircrafts.Count);
             Assert.Equal(gems - GlobalConfigManager.Main.AdditionalAircraftGemPrice, Shop.Gems);
 
             game.Run("tap Slot4", "wait 0.5", "drag Slot4 BattleArea");
             Assert.True(Window.Get<AdditionalPlaneWindow>().IsShown);
-            game.Run("click AdditionalPlaneWindow.OnBuyForAdClick", "wait 0.5");
+            game.Run("tap AdditionalPlaneWindow/_adButton", "wait 0.5");
             Assert.Equal(5, Aircrafts.ActiveAircrafts.Count);
             Assert.True(At(4).IsActivated);
             Assert.Equal(gems - GlobalConfigManager.Main.AdditionalAircraftGemPrice, Shop.Gems);

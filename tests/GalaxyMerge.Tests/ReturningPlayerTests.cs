@@ -36,7 +36,7 @@ namespace GalaxyMerge.Tests
             BigInteger gold = ShopManager.Instance.Gold;
             Assert.True(Window.Get<OfflineEarningsWindow>().IsShown);
 
-            game.Run("click OfflineEarningsWindow.OnDoubleForAdClick", "wait 1", "tap OfflineEarningsWindow/CloseButton");
+            game.Run("tap _adDoubleButton", "wait 1", "tap OfflineEarningsWindow/CloseButton", "wait 1");
             Assert.False(Window.Get<OfflineEarningsWindow>().IsShown);
             AssertNear(2 * Earned(2), ShopManager.Instance.Gold - gold);
         }
@@ -47,11 +47,11 @@ namespace GalaxyMerge.Tests
             var game = new TestGame(Returning(2));
             BigInteger gold = ShopManager.Instance.Gold;
             ShopManager.Instance.Gems = 1;
-            game.Run("click OfflineEarningsWindow.OnDoubleForGemsClick");
+            game.Run("tap _gemsDoubleButton");
             Assert.Equal(1, (int)ShopManager.Instance.Gems);
 
             ShopManager.Instance.Gems = 10;
-            game.Run("click OfflineEarningsWindow.OnDoubleForGemsClick", "wait 1", "tap OfflineEarningsWindow/CloseButton");
+            game.Run("tap _gemsDoubleButton", "wait 1", "tap OfflineEarningsWindow/CloseButton", "wait 1");
             Assert.Equal(8, (int)ShopManager.Instance.Gems);
             AssertNear(3 * Earned(2), ShopManager.Instance.Gold - gold);
         }
@@ -61,7 +61,7 @@ namespace GalaxyMerge.Tests
         {
             var game = new TestGame(Returning(10));
             BigInteger gold = ShopManager.Instance.Gold;
-            game.Run("wait 1", "tap OfflineEarningsWindow/CloseButton");
+            game.Run("wait 1", "tap OfflineEarningsWindow/CloseButton", "wait 1");
             AssertNear(Earned(GlobalConfigManager.Main.OfflineEarningsMaxHours), ShopManager.Instance.Gold - gold);
 
             // Away half the delay.
@@ -79,7 +79,7 @@ namespace GalaxyMerge.Tests
             // Day 1: a tenth of the total gold.
             Assert.Equal(gold + TotalGoldData.Data.TotalGold.GetValue() / 10, ShopManager.Instance.Gold);
 
-            game.Run("tap DailyRewardWindow/CloseButton", "wait 0.5");
+            game.Run("tap DailyRewardWindow/CloseButton", "wait 1");
             Assert.True(Window.Get<DailyRewardWindow>().IsShown);
             Assert.Equal(gems + 1, ShopManager.Instance.Gems);
             Assert.Equal(2, DailyLoginData.Data.CurrentDay);
@@ -90,8 +90,8 @@ namespace GalaxyMerge.Tests
         public void DailyLogin_ASecondClaimTheSameDayIsRefused()
         {
             var game = new TestGame(Returning(0));
-            game.Run("tap DailyLoginButton", "tap DailyLoginWindowPanel/ClaimButton", "tap DailyRewardWindow/CloseButton", "wait 0.5",
-                "tap DailyRewardWindow/CloseButton");
+            game.Run("tap DailyLoginButton", "tap DailyLoginWindowPanel/ClaimButton", "tap DailyRewardWindow/CloseButton", "wait 1",
+                "tap DailyRewardWindow/CloseButton", "wait 1");
             BigInteger gold = ShopManager.Instance.Gold, gems = ShopManager.Instance.Gems;
 
             game.Run("tap DailyLoginWindowPanel/ClaimButton", "wait 0.5");
@@ -114,8 +114,8 @@ namespace GalaxyMerge.Tests
                 }
                 var game = new TestGame(folder);
                 BigInteger gems = ShopManager.Instance.Gems;
-                game.Run("tap DailyLoginButton", "tap DailyLoginWindowPanel/ClaimButton", "tap DailyRewardWindow/CloseButton", "wait 0.5",
-                    "tap DailyRewardWindow/CloseButton", "quit");
+                game.Run("tap DailyLoginButton", "tap DailyLoginWindowPanel/ClaimButton", "tap DailyRewardWindow/CloseButton", "wait 1",
+                    "tap DailyRewardWindow/CloseButton", "wait 1", "quit");
                 Assert.Equal(streaks[day], DailyLoginData.Data.CurrentStreak);
                 Assert.Equal(day + 2, DailyLoginData.Data.CurrentDay);
                 // Day 2 gives a booster, day 3 five gems; each day the streak in gems.
@@ -160,13 +160,13 @@ namespace GalaxyMerge.Tests
                 AircraftController.Instance.AddAircraftToEmptySlot(AircraftConfigManager.Instance.GetByLevel(9), false, out _, null);
             }
 
-            game.Run("wait 2", "drag Slot1 Slot2", "wait 1", "tap AircraftUnlockWindow/CloseButton");
+            game.Run("wait 2", "drag Slot1 Slot2", "wait 1", "tap AircraftUnlockWindow/CloseButton", "wait 1");
             var rateUs = Window.Get<RateUsWindow>();
             Assert.True(rateUs.IsShown);
             Assert.False(GlobalData.Data.RatedApp);
 
             rateUs.GetComponentsInChildren<Star>()[3].GetComponent<Button>().onClick.Invoke();
-            game.Run("tap RateUsWindow/VoteButton");
+            game.Run("tap RateUsWindow/VoteButton", "wait 1");
             Assert.False(rateUs.IsShown);
             Assert.True(GlobalData.Data.RatedApp);
             Assert.Equal("https://play.google.com/store/apps/details?id=" + UnityEngine.Application.identifier,

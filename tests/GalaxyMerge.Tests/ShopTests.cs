@@ -114,7 +114,7 @@ namespace GalaxyMerge.Tests
             Assert.True(Window.Get<FreeUpgradeWindow>().IsShown);
             Assert.Empty(AircraftController.Instance.Aircrafts);
 
-            game.Run("click FreeUpgradeWindow.OnUpgradeForGemsClick", "tap FreeUpgradeWindow/CloseButton", "wait 0.5");
+            game.Run("tap FreeUpgradeWindow/_gemButton", "tap FreeUpgradeWindow/CloseButton", "wait 0.5");
             Assert.Equal(10 - GlobalConfigManager.Main.FreeUpgradeGemPrice, ShopManager.Instance.Gems);
             Assert.Equal(1 + GlobalConfigManager.Main.FreeUpgradeLevelsAmount, Assert.Single(AircraftController.Instance.Aircrafts).Level);
 
@@ -170,13 +170,24 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J23_EveryNthShopCloseShowsAnInterstitial()
+        public void J23_EveryNthShopCloseShowsAnInterstitial_NoneOverTheFreeUpgradeOffer()
         {
-            var game = Veteran(1);
+            var game = Veteran(3);
             int shown = Interstitials, every = GlobalConfigManager.Main.ShopOpensToShowInterstitial;
-            for (int i = 1; i <= 2 * every; i++)
+            for (int i = 1; i < every; i++)
             {
-                game.Run("tap GamePlayWindow/ShopButton", "tap UpgradesWindow/CloseButton", "wait 0.5");
+                game.Run("tap GamePlayWindow/ShopButton", "tap UpgradesWindow/CloseButton", "wait 1");
+            }
+
+            // The Nth close is the shop giving way to the free upgrade offer of a bought aircraft.
+            game.Run("click CheatsWindow.AddGold", "tap GamePlayWindow/ShopButton", "tap AircraftGoldPurchaseMethod/BuyButton", "wait 1");
+            Assert.True(Window.Get<FreeUpgradeWindow>().IsShown);
+            Assert.Equal(shown, Interstitials);
+
+            game.Run("tap FreeUpgradeWindow/CloseButton", "wait 1");
+            for (int i = 1; i <= every; i++)
+            {
+                game.Run("tap GamePlayWindow/ShopButton", "tap UpgradesWindow/CloseButton", "wait 1");
                 Assert.Equal(shown + i / every, Interstitials);
             }
         }

@@ -26,10 +26,13 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J1_WithTheTutorialDoneTheFirstWaveBeginsAfterTheStartDelay()
+        public void J1_WithTheTutorialDoneTheHudShowsTheBalancesAndTheFirstWaveBeginsAfterTheStartDelay()
         {
-            var game = TestGame.PastTheTutorial();
+            var game = TestGame.PastTheTutorial(first => ShopManager.Instance.Gems = 0);
             Assert.False(Window.Get<DialogueWindow>().IsShown);
+            // The HUD shows both balances, 0 gems too.
+            Assert.Contains("GamePlayWindow/_gemsText: 0\n", game.Run("screen").Replace("\r", "") + "\n");
+            Assert.Contains("GamePlayWindow/_creditsText: 100\n", game.Run("screen").Replace("\r", "") + "\n");
             game.Run("wait 4");
             Assert.NotNull(WaveController.Instance.CurrentWave);
         }

@@ -131,7 +131,7 @@ namespace GalaxyMerge.Tests
             WaitFor(game, () => Dialogue != null, 30);
             Assert.StartsWith("Here comes the real opponent.", Dialogue);
             Assert.Null(WaveController.Instance.CurrentWave);
-            game.Run("tap DialogueWindow/CloseButton");
+            game.Run("tap DialogueWindow/CloseButton", "wait 1");
             WaitFor(game, () => Dialogue != null, 40);
             Assert.Equal("Wow! I didn't really expect you'd get him. Great job!", Dialogue);
             SkipToWave(18);
@@ -152,7 +152,8 @@ namespace GalaxyMerge.Tests
             Assert.True(Window.Get<BoosterWindow>().IsShown);
             game.Run("tap ActivationButton", "wait 1");
             Assert.True(TutorialData.Data.Completed);
-            Assert.NotEmpty(BoosterController.Instance.ActiveBoosters);
+            // The booster drawn (timed, or gold at once) was activated.
+            Assert.Contains(UnityEngine.Debug.Lines, line => line.StartsWith("Fabric SendEventBooster"));
             Assert.True(BoosterController.Instance.CanSpawnBooster);
             Assert.True(MergeController.Instance.CanBuySuggested);
 

@@ -241,7 +241,7 @@ namespace GalaxyMerge.Visuals
             _planetsBG.gameObject.SetActive(false);
 
             IsSwitchingZone = false;
-            _callback();
+            _callback?.Invoke();
         }
 
         private IEnumerator FadePlanetsIn()
