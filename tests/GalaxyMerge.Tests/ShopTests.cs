@@ -51,6 +51,24 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
+        public void J3_AnUnlockedLevelNotSoldForGoldIsBoughtForItsGemsAndArrivesInABox()
+        {
+            var game = Veteran(3);
+            game.Run("tap GamePlayWindow/ShopButton", "tap AircraftGemsPurchaseMethod/BuyButton", "wait 0.5");
+
+            BigInteger gems = 10 - Row(2).Item.GemPrice.GetValue();
+            Assert.Equal(gems, ShopManager.Instance.Gems);
+            Assert.Equal(100, ShopManager.Instance.Gold);
+            AircraftBehaviour aircraft = Assert.Single(AircraftController.Instance.Aircrafts);
+            Assert.Equal(2, aircraft.Level);
+            Assert.True(AircraftController.Instance.Merger.GetContainer(aircraft).Locked);
+
+            game.Run("tap AircraftGemsPurchaseMethod/BuyButton", "wait 0.5");
+            Assert.Equal(gems, ShopManager.Instance.Gems);
+            Assert.Single(AircraftController.Instance.Aircrafts);
+        }
+
+        [Fact]
         public void J3_AfterTheCooldownTheOfferedAircraftIsFreeForARewardedAd()
         {
             var game = Veteran(2);
@@ -201,17 +219,12 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void ALockedLevelOrOneNotSoldForGoldCannotBeBought()
+        public void ALockedLevelCannotBeBought()
         {
             var game = Veteran(1);
             game.Run("click CheatsWindow.AddGold", "tap GamePlayWindow/ShopButton");
             BigInteger gold = ShopManager.Instance.Gold;
             Assert.False(Row(2).HasActiveMethods);
-            Row(2).OnBuyClick();
-
-            ShopData.Data.HighestAircraftLevel = 3;
-            Shop.UpdateShopItems();
-            Assert.True(Row(2).HasActiveMethods);
             Row(2).OnBuyClick();
             game.Run("wait 0.5");
 

@@ -1,7 +1,7 @@
 /*
- * Buys an aircraft in the shop for gold. The button shows on every unlocked level, at the level's
- * current gold price; it buys only the levels ShopManager sells for gold, while the hangar has a
- * free slot and the player has the price. Otherwise nothing is charged.
+ * Buys an aircraft in the shop for gold. The button shows on the levels ShopManager sells for gold
+ * (the other unlocked ones are sold for gems), at the level's current gold price; it buys while the
+ * hangar has a free slot and the player has the price. Otherwise nothing is charged.
  */
 using System;
 using GalaxyMerge.Configs;
@@ -33,7 +33,7 @@ namespace GalaxyMerge.Managers
 
         public override bool IsActive(AircraftConfig config)
         {
-            return ShopManager.Instance.IsUnlocked(config);
+            return ShopManager.Instance.IsAvailableForPurchaseForGold(config);
         }
 
         public override void SetActive(bool active)
