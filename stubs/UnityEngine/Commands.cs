@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (headless): the command reader of the host and the tests — what the player does
 // (wait, click, tap, drag, key, screen, quit), one command a line. NAME is a GameObject name or a slash path
-// suffix ("Slot (3)", "MergeController/Slot (3)"); active objects are preferred to inactive ones.
+// suffix ("Slot (3)", "MergeController/Slot (3)"); active objects are preferred to inactive ones; NAME#N is the Nth
+// of the objects NAME names (objects made from one prefab share a name), the number `screen` gives a shared path.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -138,7 +140,7 @@ namespace UnityEngine.Headless
             List<GameObject> found = Resolve(name);
             if (found.Count == 0) return "error: no object named '" + name + "'";
             GameObject go = found[0];
-            string what = Path(go) + Count(found);
+            string what = Path(go) + Numbers().GetValueOrDefault(go) + Count(found);
             if (!go.activeInHierarchy) return "error: " + what + " is inactive; nothing to tap";
 
             bool ui = go.transform is RectTransform || (Handlers(go).Count > 0 && go.GetComponent<Collider2D>() == null);
@@ -201,29 +203,32 @@ namespace UnityEngine.Headless
         private static string ScreenText()
         {
             var lines = new List<string>();
+            Dictionary<GameObject, string> numbers = Numbers();
             foreach (GameObject go in Engine.GameObjects.ToArray())
             {
                 if (go.m_destroyed || !go.activeInHierarchy) continue;
                 foreach (Component c in go.m_components)
                     if (c is TMP_Text t && t.enabled && !string.IsNullOrEmpty(t.text))
-                        lines.Add(Path(go) + ": " + t.text.Replace("\r", "").Replace("\n", "\\n"));
+                        lines.Add(Path(go) + numbers.GetValueOrDefault(go) + ": " + t.text.Replace("\r", "").Replace("\n", "\\n"));
             }
             foreach (GameObject go in Engine.GameObjects.ToArray())
             {
                 if (go.m_destroyed || !go.activeInHierarchy || go.transform is RectTransform) continue;
                 var sr = go.GetComponent<SpriteRenderer>();
                 if (sr != null && sr.enabled && sr.sprite != null && sr.color.a > 0f)
-                    lines.Add(Path(go) + " [" + sr.sprite.name + "] at " + P(go.transform.position));
+                    lines.Add(Path(go) + numbers.GetValueOrDefault(go) + " [" + sr.sprite.name + "] at " + P(go.transform.position));
             }
             return lines.Count == 0 ? "(nothing on screen)" : string.Join(Environment.NewLine, lines);
         }
 
         // ---------------------------------------------------------------- names and points
 
-        // Objects whose path is NAME or ends with "/NAME": active ones first, each group in creation order.
+        // Objects whose path is NAME or ends with "/NAME": active ones first, each group in creation order; NAME#N: the Nth.
         private static List<GameObject> Resolve(string name)
         {
             name = name.Trim().Trim('"');
+            Match nth = Regex.Match(name, @"^(.+)#([1-9][0-9]*)$");
+            if (nth.Success) return Resolve(nth.Groups[1].Value).Skip(int.Parse(nth.Groups[2].Value, Inv) - 1).Take(1).ToList();
             var all = Engine.GameObjects.Where(go => !go.m_destroyed)
                 .Where(go => { string p = Path(go); return p == name || p.EndsWith("/" + name, StringComparison.Ordinal); });
             return all.Where(go => go.activeInHierarchy).Concat(all.Where(go => !go.activeInHierarchy)).ToList();
@@ -259,6 +264,17 @@ namespace UnityEngine.Headless
             string path = go.name;
             for (Transform t = go.transform.m_parent; t != null; t = t.m_parent) path = t.name + "/" + path;
             return path;
+        }
+
+        // "#N" for each active object whose path other active objects share, counted in creation order: NAME#N with that
+        // path (or an end of it naming only those) is that object.
+        private static Dictionary<GameObject, string> Numbers()
+        {
+            var numbers = new Dictionary<GameObject, string>();
+            foreach (var same in Engine.GameObjects.Where(go => !go.m_destroyed && go.activeInHierarchy).GroupBy(Path).Where(g => g.Count() > 1))
+                foreach ((GameObject go, int i) in same.Select((go, i) => (go, i)))
+                    numbers[go] = "#" + (i + 1);
+            return numbers;
         }
 
         private static string Count(List<GameObject> found) => found.Count > 1 ? " (first of " + found.Count + " matches)" : "";

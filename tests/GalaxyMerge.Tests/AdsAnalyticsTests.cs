@@ -79,7 +79,7 @@ namespace GalaxyMerge.Tests
             Assert.Equal(1, Count("[AppsFlyer] setAppID com.example.galaxymerge"));
 
             Window.Get<CheatsWindow>().AddGold();
-            game.Run("click UpgradesWindow.Show", "click UpgradesWindow.ShowUpgradesShop", "click UpgradeShopItem.OnBuyClick");
+            game.Run("click UpgradesWindow.Show", "click UpgradesWindow.ShowUpgradesShop", "tap UpgradeGoldPurchaseMethod/BuyButton");
             // Of the three providers, only Fabric reports bought upgrades.
             Assert.Equal(1, Count("[Fabric] LogCustom Upgrade_Bought UpgradeName="));
 

@@ -10,7 +10,6 @@ using GalaxyMerge.View.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Unity.Notifications.Android;
-using UnityEngine.UI;
 using Xunit;
 
 namespace GalaxyMerge.Tests
@@ -165,8 +164,7 @@ namespace GalaxyMerge.Tests
             Assert.True(rateUs.IsShown);
             Assert.False(GlobalData.Data.RatedApp);
 
-            rateUs.GetComponentsInChildren<Star>()[3].GetComponent<Button>().onClick.Invoke();
-            game.Run("tap RateUsWindow/VoteButton");
+            game.Run("tap _starPrefab(Clone)/Star#4", "tap RateUsWindow/VoteButton");
             Assert.False(rateUs.IsShown);
             Assert.True(GlobalData.Data.RatedApp);
             Assert.Equal("https://play.google.com/store/apps/details?id=" + UnityEngine.Application.identifier,

@@ -37,7 +37,7 @@ namespace GalaxyMerge.Tests
         public void J3_AnUnlockedLevelIsBoughtForGoldAndArrivesInABox()
         {
             var game = Veteran(1);
-            game.Run("tap GamePlayWindow/ShopButton", "click AircraftShopItem.OnBuyClick", "wait 0.5");
+            game.Run("tap GamePlayWindow/ShopButton", "tap AircraftGoldPurchaseMethod/BuyButton", "wait 0.5");
 
             Assert.Equal(50, ShopManager.Instance.Gold);
             AircraftBehaviour aircraft = Assert.Single(AircraftController.Instance.Aircrafts);
@@ -76,8 +76,7 @@ namespace GalaxyMerge.Tests
             game.Run("tap GamePlayWindow/ShopButton", "wait 0.5");
             Assert.True(Row(1).CanBuyForFree());
 
-            Row(1).OnBuyClick();
-            game.Run("wait 0.5");
+            game.Run("tap AircraftAdPurchaseMethod/BuyButton", "wait 0.5");
 
             Assert.Equal(100, ShopManager.Instance.Gold);
             Assert.Equal(1, Assert.Single(AircraftController.Instance.Aircrafts).Level);
@@ -92,10 +91,11 @@ namespace GalaxyMerge.Tests
             var items = Shop.UpgradeShopWindowPanel.Items.ToList();
             Assert.Equal(5, items.Select(i => i.Item.UpgradeType).Distinct().Count());
 
-            foreach (UpgradeShopItem item in items)
+            for (int n = 1; n <= items.Count; n++)
             {
+                UpgradeShopItem item = items[n - 1];
                 BigInteger gold = ShopManager.Instance.Gold, price = UpgradeData.GetCurrentPrice(item.Item);
-                item.OnBuyClick();
+                game.Run("tap UpgradeGoldPurchaseMethod/BuyButton#" + n);
                 Assert.Equal(gold - price, ShopManager.Instance.Gold);
                 Assert.Equal(0, UpgradeData.GetUpgradeData(item.Item).Level);
                 Assert.True(UpgradeData.GetCurrentPrice(item.Item) > price);
@@ -116,7 +116,7 @@ namespace GalaxyMerge.Tests
             TimewarpShopItem warp = Window.Get<TimewarpShopWindowPanel>().Items.Single(i => i.Item.Hours == 12);
             BigInteger gold = ShopManager.Instance.Gold, gems = ShopManager.Instance.Gems;
 
-            warp.OnBuyClick();
+            game.Run("tap TimewarpGemsPurchaseMethod/BuyButton#3");
 
             Assert.Equal(gems - warp.Item.Price, ShopManager.Instance.Gems);
             // The row counts its hours from when it was set up, up to a second or two before.
@@ -128,7 +128,7 @@ namespace GalaxyMerge.Tests
         public void J21_ABoughtAircraftComesWithTheFreeUpgradeOfferAndGemsUpgradeIt()
         {
             var game = Veteran(3);
-            game.Run("click CheatsWindow.AddGold", "tap GamePlayWindow/ShopButton", "click AircraftShopItem.OnBuyClick", "wait 0.5");
+            game.Run("click CheatsWindow.AddGold", "tap GamePlayWindow/ShopButton", "tap AircraftGoldPurchaseMethod/BuyButton", "wait 0.5");
             Assert.True(Window.Get<FreeUpgradeWindow>().IsShown);
             Assert.Empty(AircraftController.Instance.Aircrafts);
 
@@ -137,7 +137,7 @@ namespace GalaxyMerge.Tests
             Assert.Equal(1 + GlobalConfigManager.Main.FreeUpgradeLevelsAmount, Assert.Single(AircraftController.Instance.Aircrafts).Level);
 
             // The next offer waits FreeUpgradeFrequency minutes: this one is delivered at once.
-            game.Run("tap GamePlayWindow/ShopButton", "click AircraftShopItem.OnBuyClick", "wait 0.5");
+            game.Run("tap GamePlayWindow/ShopButton", "tap AircraftGoldPurchaseMethod/BuyButton", "wait 0.5");
             Assert.False(Window.Get<FreeUpgradeWindow>().IsShown);
             Assert.Equal(2, AircraftController.Instance.Aircrafts.Count);
         }
@@ -147,11 +147,11 @@ namespace GalaxyMerge.Tests
         {
             var game = Veteran(1);
             game.Run("tap GamePlayWindow/IapButton", "wait 0.5");
-            Assert.Contains("_priceText: 0.99 USD", game.Run("screen"));
+            Assert.Contains("_priceText#1: 0.99 USD", game.Run("screen"));
 
-            foreach (InappShopItem item in Window.Get<InappShopWindowPanel>().Items)
+            for (int n = 1; n <= Window.Get<InappShopWindowPanel>().Items.Count; n++)
             {
-                item.OnBuyClick();
+                game.Run("tap InappStorePurchaseMethod/BuyButton#" + n);
             }
 
             Assert.Equal(10, ShopManager.Instance.Gems);
@@ -168,8 +168,8 @@ namespace GalaxyMerge.Tests
             StandInStore.Paid = true;
             try
             {
-                gems.OnBuyClick();
-                items.Single(i => i.Item.InappType == InappType.NoAds).OnBuyClick();
+                game.Run("tap InappStorePurchaseMethod/BuyButton#" + (items.IndexOf(gems) + 1),
+                    "tap InappStorePurchaseMethod/BuyButton#" + (items.FindIndex(i => i.Item.InappType == InappType.NoAds) + 1));
             }
             finally
             {
@@ -203,17 +203,17 @@ namespace GalaxyMerge.Tests
         public void TooLittleGoldOrGemsBuysNothingAndChargesNothing()
         {
             var game = Veteran(1);
-            game.Run("tap GamePlayWindow/ShopButton", "click AircraftShopItem.OnBuyClick", "click AircraftShopItem.OnBuyClick", "wait 0.5");
+            game.Run("tap GamePlayWindow/ShopButton", "tap AircraftGoldPurchaseMethod/BuyButton", "tap AircraftGoldPurchaseMethod/BuyButton", "wait 0.5");
             Assert.Equal(50, ShopManager.Instance.Gold);
             Assert.Single(AircraftController.Instance.Aircrafts);
 
             game.Run("tap UpgradesWindow/UpgradesTab");
-            Shop.UpgradeShopWindowPanel.Items[0].OnBuyClick();
+            game.Run("tap UpgradeGoldPurchaseMethod/BuyButton");
             Assert.Equal(50, ShopManager.Instance.Gold);
             Assert.Equal(-1, UpgradeData.GetUpgradeData(Shop.UpgradeShopWindowPanel.Items[0].Item).Level);
 
             game.Run("tap UpgradesWindow/CloseButton", "tap GamePlayWindow/TimewarpButton", "wait 0.5");
-            Window.Get<TimewarpShopWindowPanel>().Items.Single(i => i.Item.Hours == 12).OnBuyClick();
+            game.Run("tap TimewarpGemsPurchaseMethod/BuyButton#3");
             Assert.Equal(10, ShopManager.Instance.Gems);
             Assert.Equal(50, ShopManager.Instance.Gold);
         }
@@ -240,7 +240,7 @@ namespace GalaxyMerge.Tests
             game.Run("tap GamePlayWindow/ShopButton", "wait 0.5");
             Assert.False(Row(1).CanBuyForFree());
 
-            Row(1).OnBuyClick();
+            game.Run("tap AircraftGoldPurchaseMethod/BuyButton");
             Assert.Equal(50, ShopManager.Instance.Gold);
         }
     }
