@@ -1,13 +1,14 @@
 /*
  * Runs coroutines for code that is not a MonoBehaviour (static classes, assets, SDK callbacks) or
  * that must outlive its own object, on a hidden host object kept across scene loads. Actions
- * queued from other threads run in the host's next Update.
+ * queued from other threads run in the host's next Update. Asset bundles are downloaded here too.
  */
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.Networking;
 using Object = UnityEngine.Object;
 
 namespace GalaxyMerge.Utils
@@ -77,12 +78,29 @@ namespace GalaxyMerge.Utils
         }
 
         /// <summary>
-        /// There is no web asset bundle service here: the download always fails, so onDone gets null.
+        /// Requests the asset bundle at url; once the download is done onDone gets the bundle, or null on a
+        /// network error.
         /// </summary>
         public static void DownloadAssetBundle(string url, Action<AssetBundle> onDone)
         {
-            Debug.LogError("Cannot download asset bundle: " + url);
-            onDone?.Invoke(null);
+            Start(DownloadingAssetBundle(url, onDone));
+        }
+
+        private static IEnumerator DownloadingAssetBundle(string url, Action<AssetBundle> onDone)
+        {
+            using (UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(url))
+            {
+                yield return request.SendWebRequest();
+                if (request.isNetworkError)
+                {
+                    Debug.LogError("Cannot download asset bundle " + url + ": " + request.error);
+                    onDone?.Invoke(null);
+                }
+                else
+                {
+                    onDone?.Invoke(DownloadHandlerAssetBundle.GetContent(request));
+                }
+            }
         }
 
         private static IEnumerator EveryFrameWhile(Func<bool> condition, Action action)
