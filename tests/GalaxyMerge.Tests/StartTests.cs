@@ -31,8 +31,9 @@ namespace GalaxyMerge.Tests
             var game = TestGame.PastTheTutorial(first => ShopManager.Instance.Gems = 0);
             Assert.False(Window.Get<DialogueWindow>().IsShown);
             // The HUD shows both balances, 0 gems too.
-            Assert.Contains("GamePlayWindow/_gemsText: 0\n", game.Run("screen").Replace("\r", "") + "\n");
-            Assert.Contains("GamePlayWindow/_creditsText: 100\n", game.Run("screen").Replace("\r", "") + "\n");
+            string[] screen = game.Run("screen").Split(System.Environment.NewLine);
+            Assert.Contains("WindowsManager/GamePlayWindow/_gemsText: 0", screen);
+            Assert.Contains("WindowsManager/GamePlayWindow/_creditsText: 100", screen);
             game.Run("wait 4");
             Assert.NotNull(WaveController.Instance.CurrentWave);
         }
