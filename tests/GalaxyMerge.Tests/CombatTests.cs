@@ -274,5 +274,32 @@ namespace GalaxyMerge.Tests
                 Assert.DoesNotContain(UnityEngine.Debug.Lines, line => line.StartsWith("ERROR"));
             }
         }
+
+        [Fact]
+        public void J12_ARocketSplashSharesItsWholeDamageAmongTheEnemiesItHits()
+        {
+            var game = Veteran();
+            game.Run("wait " + (GlobalConfigManager.Main.WaveStartDelay + 1));
+            var enemies = EnemyController.Instance.ActiveEnemies.ToList();
+            enemies.ForEach(e => e.Hp = e.CurrentHp = 1000000);
+
+            var rocket = ProjectileController.Instance.PickProjectile(ProjectileConfigManager.Instance.GetById("rocket"));
+            rocket.SetUp(new GunStats { Damage = 600 }, enemies[0].Position, enemies[0]);
+            game.Run("wait 0.1");
+            Assert.Equal(600, enemies.Aggregate(BigInteger.Zero, (sum, e) => sum + 1000000 - e.CurrentHp));
+        }
+
+        [Fact]
+        public void J12_TheSpheresOfASphereGunCircleEvenlySpaced()
+        {
+            var game = Veteran(strong: true);
+            AircraftController.Instance.BuyAircraft(AircraftConfigManager.Instance.GetByLevel(16));
+            game.Run("tap Slot0", "wait 1", "drag Slot0 BattleArea", "wait 1");
+            var spheres = AircraftController.Instance.ActiveAircrafts[0].GetComponentsInChildren<SphereBehaviour>()
+                .Select(s => (UnityEngine.Vector2)s.transform.position).ToList();
+            Assert.Equal(3, spheres.Count);
+            Assert.All(new[] { (0, 1), (1, 2), (2, 0) }, p => Assert.Equal(UnityEngine.Vector2.Distance(spheres[0], spheres[1]),
+                UnityEngine.Vector2.Distance(spheres[p.Item1], spheres[p.Item2]), 2));
+        }
     }
 }

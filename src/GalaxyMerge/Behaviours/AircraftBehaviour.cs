@@ -125,7 +125,7 @@ namespace GalaxyMerge.Behaviours
 
             if (_topDownSpritesOrder.Length == 0)
             {
-                _topDownSpritesOrder = new[] { _topDownSpriteRenderer.GetComponentInChildren<SpriteRenderer>(), _topDownSpriteRenderer };
+                _topDownSpritesOrder = new[] { Array.Find(_topDownSpriteRenderer.GetComponentsInChildren<SpriteRenderer>(), r => r != _topDownSpriteRenderer), _topDownSpriteRenderer };
             }
 
 

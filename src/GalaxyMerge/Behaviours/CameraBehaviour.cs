@@ -56,7 +56,7 @@ namespace GalaxyMerge.Behaviours
             aX *= xSign;
             aY *= ySign;
 
-            while (t <= duration)
+            while (t <= 1f)
             {
                 t += Time.deltaTime / duration;
 

@@ -82,7 +82,10 @@ namespace GalaxyMerge.Behaviours
             _hpBar.localScale = new Vector3(CurrentHp.DivideFloat(Hp), 1f, 1f);
             DebugDamageInfo.Instance.CurrentDamage += damage;
             if (CurrentHp <= 0)
+            {
                 Kill();
+                return;
+            }
             _flashTime = Time.time;
             _highlightSprite.enabled = true;
         }

@@ -59,14 +59,14 @@ namespace GalaxyMerge.Behaviours
             yield return new WaitForSeconds(_idleTime);
             Vector3 startRot = transform.rotation.eulerAngles;
             float t = 0f;
-            while (_rotTime > 0f)
+            while (t < 1f)
             {
                 t += Time.deltaTime/_rotTime;
                 var dif = _rotAngle * _rotCurve.Evaluate(t);
                 Body.rotation = startRot.z + dif;
                 yield return null;
             }
-            Body.rotation = _rotAngle;
+            Body.rotation = startRot.z + _rotAngle;
             yield return null;
         }
 

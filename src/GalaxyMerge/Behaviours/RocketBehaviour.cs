@@ -106,7 +106,7 @@ namespace GalaxyMerge.Behaviours
             // Calculate the AOE damage
             _aoeStats.CritAmount = Stats.CritAmount;
             _aoeStats.CritChance = Stats.CritChance;
-            _aoeStats.Damage = Stats.Damage / count;
+            _aoeStats.Damage = Stats.Damage / Mathf.Max(EnemyBuffer.Count, 1);
 
             if (_aoeStats.Damage < 1)
             {
@@ -201,7 +201,8 @@ namespace GalaxyMerge.Behaviours
             _exploded = false;
             _navSpeed = 0;
 
-            _fireEffectTransform.localPosition = _fireEffectPos;
+            if (_fireEffect)
+                _fireEffectTransform.localPosition = _fireEffectPos;
 
             if (_fireEffect)
             {

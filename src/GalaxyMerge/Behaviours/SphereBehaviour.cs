@@ -7,6 +7,7 @@ namespace GalaxyMerge.Behaviours
     {
         private float _hitCd = 0.2f;
         private float _currCd;
+        private EnemyBehaviour _lastHit;
 
         public GunStats Stats;
         
@@ -18,9 +19,10 @@ namespace GalaxyMerge.Behaviours
 
         private void OnCollisionWithEnemy(EnemyBehaviour enemy, Vector3 contactPoint)
         {
-            if (_currCd < Time.time && !enemy.IsAppearing)
+            if ((_currCd < Time.time || enemy != _lastHit) && !enemy.IsAppearing)
             {
                 _currCd = Time.time + _hitCd;
+                _lastHit = enemy;
                 enemy.Damage(Stats, contactPoint, transform.position);
             }
         }

@@ -67,13 +67,13 @@ namespace GalaxyMerge.Behaviours
 
         void ProcessSpheres()
         {
+            if (_rotAngle > Mathf.PI * 2)
+            {
+                _rotAngle = 0;
+            }
+            _rotAngle += (_rotationSpeed * Time.deltaTime);
             for (int i = 0; i < _spheres.Count; i++)
             {
-                if (_rotAngle > 360)
-                {
-                    _rotAngle = 0;
-                }
-                _rotAngle += (_rotationSpeed * Time.deltaTime);
                 float angle = i * Mathf.PI * 2 / _spheres.Count + _rotAngle;
                 Vector3 pos = new Vector3(Mathf.Cos(angle) * _currRadius, Mathf.Sin(angle) * _currRadius);
                 _spheres[i].transform.position = transform.position + pos;
