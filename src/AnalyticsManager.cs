@@ -30,6 +30,15 @@ public class AnalyticsManager : SingletonBehaviour<AnalyticsManager>
         _providers.Add(provider);
     }
 
+    /// <summary>
+    /// The providers are not behaviours, so the pause message reaches Facebook through here.
+    /// </summary>
+    private void OnApplicationPause(bool pauseStatus)
+    {
+        foreach (var provider in _providers)
+            (provider as FacebookAnalytics)?.OnApplicationPause(pauseStatus);
+    }
+
     public void SendEventUnlockPlane(int planeNum)
     {
         for (int i = 0; i < _providers.Count; i++)

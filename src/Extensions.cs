@@ -171,17 +171,25 @@ public static class Extensions
     }
 
     /// <summary>
-    /// Orders the elements by sorting with a comparer that returns -1, 0 or 1 at random; the
+    /// Fisher-Yates: each place from the end swaps with a random place at or before it; the
     /// integer Range excludes its upper bound.
     /// </summary>
     public static void Shuffle<T>(this T[] array)
     {
-        Array.Sort(array, (i1, i2) => { return UnityEngine.Random.Range(-1, 2); });
+        for (int i = array.Length - 1; i > 0; i--)
+        {
+            int j = UnityEngine.Random.Range(0, i + 1);
+            (array[i], array[j]) = (array[j], array[i]);
+        }
     }
 
     public static void Shuffle<T>(this List<T> list)
     {
-        list.Sort((i1, i2) => { return UnityEngine.Random.Range(-1, 2); });
+        for (int i = list.Count - 1; i > 0; i--)
+        {
+            int j = UnityEngine.Random.Range(0, i + 1);
+            (list[i], list[j]) = (list[j], list[i]);
+        }
     }
 
     public static Color SetAlpha(this Color c, float a)

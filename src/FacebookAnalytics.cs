@@ -33,9 +33,10 @@ public class FacebookAnalytics : IAnalyticsProvider
     }
 
     /// <summary>
-    /// Only a resume (pauseStatus false) triggers activation; a pause does nothing.
+    /// Called by AnalyticsManager. Only a resume (pauseStatus false) triggers activation; a pause
+    /// does nothing.
     /// </summary>
-    private void OnApplicationPause(bool pauseStatus)
+    public void OnApplicationPause(bool pauseStatus)
     {
         if (!pauseStatus)
         {

@@ -420,9 +420,9 @@ namespace ZalraTia
         }
 
         /// <summary>
-        /// In the editor the mouse position is used. On a device the first touch is used while one
-        /// exists; with no touch the last stored point is returned, so the dragged item stays where
-        /// the finger left it. Z is set to 0 to keep the point on the board plane.
+        /// In the editor the mouse position is used. On a device the dragging finger's touch is used
+        /// while it exists; without it the last stored point is returned, so the dragged item stays
+        /// where the finger left it. Z is set to 0 to keep the point on the board plane.
         /// </summary>
         public Vector3 GetMouseWorldPoint()
         {
@@ -434,9 +434,12 @@ namespace ZalraTia
             }
             else
             {
-                screenPoint = _draggingFingerId < Input.touchCount
-                    ? Input.GetTouch(0).position
-                    : _prevScreenTouch;
+                screenPoint = _prevScreenTouch;
+                for (int i = 0; i < Input.touchCount; i++)
+                {
+                    if (Input.GetTouch(i).fingerId == _draggingFingerId)
+                        screenPoint = Input.GetTouch(i).position;
+                }
 
                 _prevScreenTouch = screenPoint;
             }
@@ -469,8 +472,8 @@ namespace ZalraTia
         }
 
         /// <summary>
-        /// On a device, zero touches also counts as a release, so a drag never stays open after
-        /// every finger has lifted.
+        /// On a device, zero touches, or none of the dragging finger, also counts as a release, so a
+        /// drag never stays open after that finger has lifted.
         /// </summary>
         private bool IsDraggingPointerUp()
         {
@@ -484,8 +487,14 @@ namespace ZalraTia
                 return true;
             }
 
-            Touch touch = Input.GetTouch(_draggingFingerId);
-            return touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
+            for (int i = 0; i < Input.touchCount; i++)
+            {
+                Touch touch = Input.GetTouch(i);
+                if (touch.fingerId == _draggingFingerId)
+                    return touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
+            }
+
+            return true;
         }
 
         /// <summary>
@@ -815,6 +824,7 @@ namespace ZalraTia
             // this shouldnt be happening
             MergingItemContainer newContainer = CreateContainer();
             // CreateContainer has already added it to _itemContainers, so the pool grows by one.
+            newContainer.gameObject.SetActive(true);
             newContainer.SetUp(item);
             _activeContainers.Add(newContainer);
             Debug.LogError("All containers are being used..? what..");

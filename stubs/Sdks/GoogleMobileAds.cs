@@ -108,6 +108,8 @@ namespace GoogleMobileAds.Api
 		public void Show() => UnityEngine.Debug.Log("[Ads] banner visible");
 
 		public void Hide() => UnityEngine.Debug.Log("[Ads] banner hidden");
+
+		public void Destroy() => UnityEngine.Debug.Log("[Ads] banner destroyed");
 	}
 
 	public class InterstitialAd : StandInAd
@@ -122,6 +124,8 @@ namespace GoogleMobileAds.Api
 		public void LoadAd(AdRequest request) => Load(_adUnitId);
 
 		public void Show() => ShowFullScreen(false);
+
+		public void Destroy() => UnityEngine.Debug.Log("[Ads] interstitial destroyed");
 	}
 
 	public class RewardBasedVideoAd : StandInAd

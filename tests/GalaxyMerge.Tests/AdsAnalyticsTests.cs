@@ -38,8 +38,27 @@ namespace GalaxyMerge.Tests
             Assert.Equal(3, Count("Admob Loading Rewarded"));
             Player.Wait(0.5f);
             Assert.Equal(1, Count("[Ads] rewarded video shown"));
-            Assert.Single(answers);
+            Assert.Equal(new[] { true, false }, answers);
             Assert.True(GlobalController.Instance.AdsAreReady());
+        }
+
+        [Fact]
+        public void Ads_ATypeWithNoUnitAnswersFalseAndACallbackAnswersOnlyItsOwnAd()
+        {
+            new TestGame();
+            // The scene's config has no banner unit.
+            var answers = new List<bool>();
+            Assert.False(Ad.IsAdReady(AdType.Banner));
+            Ad.Show(AdType.Banner, AdPlaces.Home, answers.Add);
+            Assert.Equal(new[] { false }, answers);
+
+            Ad.Show(AdType.Rewarded, AdPlaces.TimeBooster, answers.Add);
+            Player.Wait(0.5f);
+            // An interstitial shown without a callback, as after the shop, leaves the video's callback alone.
+            Ad.Show(AdType.Interstitial, AdPlaces.Interstitial);
+            Player.Wait(0.5f);
+            Assert.Equal(1, Count("[Ads] interstitial closed"));
+            Assert.Equal(new[] { false, true }, answers);
         }
 
         [Fact]

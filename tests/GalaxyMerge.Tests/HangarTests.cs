@@ -49,6 +49,23 @@ namespace GalaxyMerge.Tests
         private static AircraftBehaviour At(int index) => (AircraftBehaviour)Slot(index).ItemContainer?.Item;
 
         [Fact]
+        public void J11_AShuffledFreeSlotPickSeldomRepeatsTheLastOne()
+        {
+            new TestGame();
+            int repeats = 0;
+            Slot last = null;
+            for (int i = 0; i < 220; i++)
+            {
+                Slot slot = Aircrafts.Merger.GetAnyFreeSlot(true);
+                repeats += slot == last ? 1 : 0;
+                last = slot;
+            }
+
+            // Of 11 free slots, about one pick in 11 is the last one again.
+            Assert.InRange(repeats, 5, 40);
+        }
+
+        [Fact]
         public void J2_BuyingTakesThePriceFillsAFreeSlotAndRaisesTheNextPrice()
         {
             var game = Veteran();

@@ -2,8 +2,8 @@
  * Static entry point for ads. Init stores the provider, config and disabled-check, and has the
  * provider load every configured unit. Show, IsAdReady, Prepare and Hide then map an AdType to its
  * configured unit and pass the call to the provider. Show puts the caller's callback on the
- * provider, which calls it when the ad closes. Before Init every call returns early, and Show
- * reports false.
+ * provider, which calls it when the ad closes; with no unit or no loaded ad it reports false at
+ * once. Before Init every call returns early, and Show reports false.
  */
 namespace Swift.Ads
 {
@@ -82,16 +82,27 @@ namespace Swift.Ads
 
             var unit = GetUnit(type);
 
-            if (unit == null) return;
+            if (unit == null)
+            {
+                callback?.Invoke(false);
+                return;
+            }
                 
-            
-            if (callback != null)
-                _provider.Callback = callback;
             try
             {
-                // When the ad is not loaded yet, a load is started and nothing is shown this time.
-                if (_provider.ReadyToShow(unit)) _provider.Show(unit, adPlace);
-                else _provider.Prepare(unit);
+                // When the ad is not loaded yet, a load is started, nothing is shown this time and
+                // the callback hears false at once.
+                if (_provider.ReadyToShow(unit))
+                {
+                    if (callback != null)
+                        _provider.Callback = callback;
+                    _provider.Show(unit, adPlace);
+                }
+                else
+                {
+                    _provider.Prepare(unit);
+                    callback?.Invoke(false);
+                }
             }
             catch (Exception e)
             {
@@ -106,7 +117,9 @@ namespace Swift.Ads
             // Matches Show, which treats rewarded ads as finished once DisableRew has been called.
             if(type == AdType.Rewarded && _disableRew) return true;
             
-            return _provider.ReadyToShow(GetUnit(type));
+            var unit = GetUnit(type);
+
+            return unit != null && _provider.ReadyToShow(unit);
         }
 
         public static void Prepare(AdType type)

@@ -161,7 +161,7 @@ namespace Swift.Ads
         /// </summary>
         private void PrepareBanner()
         {
-            // Handlers are detached from the old view before it is dropped, so its late events can
+            // Handlers are detached from the old view before it is destroyed, so its late events can
             // no longer reach this provider.
             if (_bannerView != null)
             {
@@ -170,6 +170,7 @@ namespace Swift.Ads
                 _bannerView.OnAdOpening -= HandleOnAdOpened;
                 _bannerView.OnAdClosed -= HandleOnAdClosed;
                 _bannerView.OnAdLeavingApplication -= HandleOnAdLeavingApplication;
+                _bannerView.Destroy();
                 _bannerView = null;
             }
             
@@ -208,6 +209,7 @@ namespace Swift.Ads
                 _interstitial.OnAdOpening -= HandleOnAdOpened;
                 _interstitial.OnAdClosed -= HandleOnAdClosed;
                 _interstitial.OnAdLeavingApplication -= HandleOnAdLeavingApplication;
+                _interstitial.Destroy();
                 _interstitial = null;
             }
             
@@ -261,8 +263,11 @@ namespace Swift.Ads
                 Debug.Log("Admob ad was closed");
                 
                 // The callback receives finishedRewarded, so an interstitial or banner close
-                // reports false, and a rewarded ad reports true only after its reward event.
-                Callback?.Invoke(finishedRewarded);
+                // reports false, and a rewarded ad reports true only after its reward event. It is
+                // taken off first, so it answers this ad alone.
+                var callback = Callback;
+                Callback = null;
+                callback?.Invoke(finishedRewarded);
             
                 // Example: a rewarded ad closed early sends no analytics event, while every
                 // interstitial close sends one for _lastAdPlace.
