@@ -199,6 +199,14 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
+        public void J16_DamageBoosterBoughtTimeIsKeptWhenTheWindowClosesAtOnce()
+        {
+            var game = Veteran();
+            game.Run("tap DamageBoosterButton", "wait 1", "tap DamageBoosterWindow/GemButton", "tap DamageBoosterWindow/CloseButton", "wait 2");
+            Assert.InRange(DamageBoosterManager.Instance.CurrentTime, GlobalConfigManager.Main.DamageBoosterGemTime - 2.1f, GlobalConfigManager.Main.DamageBoosterGemTime - 1.9f);
+        }
+
+        [Fact]
         public void Rule_TheWaveHpTimesTheMultiplierIsSplitAmongItsEnemies()
         {
             var game = Veteran();

@@ -42,6 +42,26 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
+        public void DecimalCellsParseWithADotUnderACommaCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(new FloatRangeParser().TryParse("1.5,3", out var range));
+                Assert.Equal(1.5f, ((FloatRange)range).Min);
+                Assert.True(new Vector2Parser().TryParse("0.3,0.2", out var vector));
+                Assert.Equal(0.3f, ((UnityEngine.Vector2)vector).x);
+                Assert.True(new FloatArrayParser().TryParse("0.5,2", out var floats));
+                Assert.Equal(new[] { 0.5f, 2f }, (float[])floats);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void EnumCellsParseByName()
         {
             var parser = new EnumParser<UpgradeType>();

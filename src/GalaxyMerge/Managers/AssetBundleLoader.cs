@@ -19,7 +19,7 @@ namespace GalaxyMerge.Managers
 
         public bool IsLoaded { get; private set; }
 
-        private Object[] _objects;
+        private Object[] _objects = new Object[0];
         [SerializeField] private LoadType _type;
         [SerializeField] private string _path;
         [SerializeField] private string _localResourcesPath;
@@ -62,8 +62,8 @@ namespace GalaxyMerge.Managers
                         {
                             IsLoaded = true;
                             _bundle = bundle;
-                            _onLoadCallback.Invoke();
                         }
+                        _onLoadCallback.Invoke();
                     });
                     break;
             }
@@ -79,7 +79,7 @@ namespace GalaxyMerge.Managers
                 _bundle = _request.assetBundle;
             }
 
-            IsLoaded = operation.isDone;
+            IsLoaded = _bundle != null;
             _onLoadCallback.Invoke();
         }
 
@@ -97,7 +97,7 @@ namespace GalaxyMerge.Managers
                 
                 return default;
             }
-            return _bundle.LoadAsset<T>(assetName);
+            return _bundle == null ? default : _bundle.LoadAsset<T>(assetName);
         }
 
         

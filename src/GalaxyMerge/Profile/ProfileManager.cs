@@ -138,7 +138,8 @@ namespace GalaxyMerge.Profile
 	                _instance = new T1();
 	            }
 
-	            if (_data == null)
+	            // After ProfileManager.DeleteAll the profile no longer holds the cached node: read it anew.
+	            if (_data == null || ProfileManager.GetNode<T>() != _data)
 	            {
 	                _data = ProfileManager.GetNode<T>();
 	                if (_data == null)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Numerics;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -74,11 +75,11 @@ namespace GalaxyMerge.Utils
             var max = 0f;
             result = new FloatRange();
 
-            if (!float.TryParse(split[0], out min))
+            if (!float.TryParse(split[0], NumberStyles.Float, CultureInfo.InvariantCulture, out min))
             {
                 return false;
             }
-            if (!float.TryParse(split[1], out max))
+            if (!float.TryParse(split[1], NumberStyles.Float, CultureInfo.InvariantCulture, out max))
             {
                 return false;
             }
@@ -112,7 +113,7 @@ namespace GalaxyMerge.Utils
             for (var i = 0; i < split.Length; i++)
             {
                 var f = 0f;
-                if (!float.TryParse(split[i], out f)) continue;
+                if (!float.TryParse(split[i], NumberStyles.Float, CultureInfo.InvariantCulture, out f)) continue;
                 floats[i] = f;
             }
 
@@ -144,12 +145,12 @@ namespace GalaxyMerge.Utils
             }
 
             var vectorResult = new UnityEngine.Vector2();
-            if(float.TryParse(split[0], out float x))
+            if(float.TryParse(split[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x))
             {
                 vectorResult.x = x;
             }
 
-            if(float.TryParse(split[1], out float y))
+            if(float.TryParse(split[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
             {
                 vectorResult.y = y;
             }

@@ -286,7 +286,7 @@ namespace GalaxyMerge.Visuals
 
         private void Update()
         {
-            if (Input.GetKeyDown(KeyCode.P))
+            if (Input.GetKeyDown(KeyCode.P) && !IsSwitchingZone)
             {                
                 StartCoroutine(ZoneSwitchAnim());
             }            

@@ -44,8 +44,8 @@ namespace GalaxyMerge.View.UI
             var time = DamageBoosterManager.Instance.CurrentTime;
 
             _damageBar.fillAmount = time / x3start;
-            int minutes = Mathf.FloorToInt(time / 60);
-            int seconds = Mathf.CeilToInt(time % 60);
+            int minutes = Mathf.CeilToInt(time) / 60;
+            int seconds = Mathf.CeilToInt(time) % 60;
 
             if (seconds >= 10)
             {
@@ -96,7 +96,7 @@ namespace GalaxyMerge.View.UI
         {
             _timeAdded = true;
 
-            StartCoroutine(AddTimeCoroutine(timeToAdd));
+            SwiftRoutine.Start(AddTimeCoroutine(timeToAdd));
         }
 
         protected override void OnHide()
@@ -119,10 +119,11 @@ namespace GalaxyMerge.View.UI
 
             while (tempTimeToAdd > 0)
             {
-                currTime += (timeToAdd * Time.deltaTime);
-                DamageBoosterManager.Instance.CurrentTime += (timeToAdd * Time.deltaTime);
+                float step = Mathf.Min(timeToAdd * Time.deltaTime, tempTimeToAdd);
+                currTime += step;
+                DamageBoosterManager.Instance.CurrentTime += step;
 
-                tempTimeToAdd -= (timeToAdd * Time.deltaTime);
+                tempTimeToAdd -= step;
 
                 _damageBar.fillAmount = currTime / x3start;
 

@@ -49,7 +49,7 @@ namespace GalaxyMerge.View.UI
 
             _nameText.text = Local.Translate(config.Name);
             _levelText.text = $"{Local.Translate("LVL")}  {upgradeData.Level + 2}";
-            _descText.text = Local.Translate(string.Format(config.Description, Mathf.FloorToInt(nextLevelMultiplier * 100).ToString()));
+            _descText.text = string.Format(Local.Translate(config.Description), Mathf.FloorToInt(nextLevelMultiplier * 100).ToString());
 
             _upgradeButton.SetActive(upgradeData.Level < config.MaxLevel - 1);
 

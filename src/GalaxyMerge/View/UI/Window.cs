@@ -97,7 +97,7 @@ namespace GalaxyMerge.View.UI
 
         private void Start()
         {
-            gameObject.SetActive(false);
+            gameObject.SetActive(IsShown);
             if (_showOnAwake)
             {
                 Show();
