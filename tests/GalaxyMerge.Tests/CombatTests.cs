@@ -217,6 +217,51 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
+        public void Rule_AWaveSpawnsItsConfiguredAmountAndAllItsHpAlsoWithUnderTwoHpAnEnemy()
+        {
+            var game = Veteran();
+            WaveConfig config = WaveConfigManager.Instance.Items[0];
+            config.EnemiesAmount = config.Enemies.Length + 1;
+            config.Hp = new Model.SerializedBigInteger((2 * config.EnemiesAmount - 1).ToString());
+
+            // Splitting the hp must end: the wave starts on a thread that the test does not wait for forever.
+            var start = new System.Threading.Thread(WaveController.Instance.StartNextWave) { IsBackground = true };
+            start.Start();
+            Assert.True(start.Join(5000), "the wave's hp is never split");
+            List<EnemySpawn> spawns = WaveController.Instance.CurrentWave.EnemiesToSpawn;
+            Assert.Equal(config.EnemiesAmount, spawns.Count);
+            Assert.Equal(config.Hp.GetValue(), spawns.Select(s => s.Hp).Aggregate(BigInteger.Add));
+        }
+
+        [Fact]
+        public void Rule_ABossWaveOfTwoKeepsTheFightingPlaneInItsArrangement()
+        {
+            var game = Veteran();
+            AtTheBoss();
+            WaveConfig boss = WaveConfigManager.Instance.Items.Last();
+            boss.EnemiesAmount = boss.MaxEnemiesOnScreen = 2;
+            SendToBattle(game);
+
+            Until(() => EnemyController.Instance.ActiveEnemies.Count == 2, 15);
+            Assert.DoesNotContain(UnityEngine.Debug.Lines, line => line.StartsWith("ERROR"));
+        }
+
+        [Fact]
+        public void Rule_AProjectilePickedAgainBeforeThePhysicsStepIsListedOnce()
+        {
+            var game = Veteran();
+            ProjectileController projectiles = ProjectileController.Instance;
+            ProjectileConfig bullet = ProjectileConfigManager.Instance.GetById("bullet");
+            ProjectileBehaviour shot = projectiles.PickProjectile(bullet);
+            projectiles.DestroyProjectile(shot);
+            Assert.Same(shot, projectiles.PickProjectile(bullet));
+
+            game.Run("wait 0.1");
+            var active = typeof(ProjectileController).GetField("_activeProjectiles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.Single((List<ProjectileBehaviour>)active.GetValue(projectiles));
+        }
+
+        [Fact]
         public void Rule_ATimedBoosterRaisesTheDamageUntilItExpires()
         {
             var game = Veteran();

@@ -39,6 +39,21 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
+        public void J1_AProfileWithMoreAircraftThanSlotsLoadsThoseThatFit()
+        {
+            var game = TestGame.PastTheTutorial();
+            for (int i = 0; i < 13; i++)
+            {
+                AircraftData.SaveNewAircraft(AircraftConfigManager.Instance.GetByLevel(1), AircraftController.Instance.Merger.GetSlot(i % 12).Info);
+            }
+            AircraftData.Save();
+            ProfileManager.Save();
+
+            new TestGame(game.Folder);
+            Assert.Equal(12, AircraftController.Instance.Aircrafts.Count);
+        }
+
+        [Fact]
         public void J33_TheProfileSavedAtQuitIsLoadedAtTheNextStart()
         {
             var game = new TestGame();

@@ -86,6 +86,18 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
+        public void J27_TheFingerHintComesBackWhenAWindowOpenedDuringItCloses()
+        {
+            var game = new TestGame();
+            game.Run("tap DialogueWindow/CloseButton", "wait 1.5", "tap SettingsButton", "wait 1");
+            Assert.False(FingerShown);
+
+            game.Run("tap SettingsWindow/CloseButton");
+            WaitFor(game, () => FingerShown, 3);
+            AssertAt(MergeController.Instance.BuyButton.transform.position, Finger.position);
+        }
+
+        [Fact]
         public void J27_BeforeStepEightNothingIsSavedAndARestartBeginsAgain()
         {
             var game = new TestGame();

@@ -190,7 +190,7 @@ namespace GalaxyMerge.Controllers
                 return;
             }
 
-            if (EnemyController.Instance.ActiveEnemies.Count > 1)
+            if (EnemyController.Instance.ActiveEnemies.Count > 1 && WaveController.Instance.CurrentWave != null && !WaveController.Instance.CurrentWave.IsBoss)
                 activeAircraftsCount -= EnemyController.Instance.ActiveEnemies.Count;
 
             if (activeAircraftsCount > 0)
@@ -331,6 +331,8 @@ namespace GalaxyMerge.Controllers
                 }
 
                 offset = offset * (-1);
+                if (aircraftBehaviour == null)
+                    continue;
                 MergeController.Instance.GetContainer(aircraftBehaviour).Slot.EnableLevelText(true);
                 foreach (GunBehaviour gun in aircraftBehaviour.GetGuns())
                 {

@@ -17,7 +17,8 @@ namespace GalaxyMerge.Controllers
         public EnemyProjectileBehaviour PickProjectile(EnemyProjectileConfig config)
         {
             var projectileBehaviour = PickFromPool(config);
-            _activeProjectiles.Add(projectileBehaviour);
+            if (!_activeProjectiles.Contains(projectileBehaviour))
+                _activeProjectiles.Add(projectileBehaviour);
             return projectileBehaviour;
         }
 

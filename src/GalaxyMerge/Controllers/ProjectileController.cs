@@ -26,7 +26,8 @@ namespace GalaxyMerge.Controllers
         {
             var projectile = PickFromPool(config);
 
-            _activeProjectiles.Add(projectile);
+            if (!_activeProjectiles.Contains(projectile))
+                _activeProjectiles.Add(projectile);
 
             return projectile;
         }

@@ -48,7 +48,10 @@ namespace GalaxyMerge.Controllers
         {
             if (_fingerRoutine != null)
             {
+                var fingerAction = _currentFingerAction;
                 StopFingerAnim();
+                if (fingerAction != null && fingerAction.Repeat)
+                    _currentFingerAction = fingerAction;
                 _resumeFingerAction = true;
                 StopCoroutine(_fingerRoutine);
             }
@@ -169,7 +172,7 @@ namespace GalaxyMerge.Controllers
 
                 var x = _fingerMoveCurve.Evaluate(t);
                 _finger.position = Vector3.Lerp(_startPos.position, _endPos, x);
-                t += Time.deltaTime * duration;
+                t += Time.deltaTime / duration;
                 yield return null;
             }
 

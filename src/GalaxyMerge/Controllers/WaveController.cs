@@ -115,7 +115,7 @@ namespace GalaxyMerge.Controllers
             var hpLeft = _currentWave.Hp;
             _averageHp = hpLeft / waveConfig.EnemiesAmount;
 
-            while (_currentWave.EnemiesToSpawn.Count < _enemyConfigsBuffer.Count)
+            while (_currentWave.EnemiesToSpawn.Count < waveConfig.EnemiesAmount)
             {
                 var hpCoeff = _enemyConfigsBuffer.Random();
                 var spawn = _enemySpawnPool.Pick();
@@ -128,7 +128,7 @@ namespace GalaxyMerge.Controllers
             while (hpLeft > 0)
             {
                 var rndSpawn = _currentWave.EnemiesToSpawn.Random();
-                BigInteger addHp = _averageHp / 2;
+                BigInteger addHp = BigInteger.Max(_averageHp / 2, 1);
                 if (addHp > hpLeft)
                 {
                     addHp = hpLeft;

@@ -67,6 +67,8 @@ namespace GalaxyMerge.Tutorial
             while (!_mergedPlanes)
             {
                 yield return new WaitForSeconds(0.5f);
+                if (_mergedPlanes)
+                    yield break;
                 
                 var pos1 = _aircraft1.transform;
                 var pos2 = _aircraft2.transform.position;
