@@ -434,12 +434,7 @@ namespace ZalraTia
             }
             else
             {
-                screenPoint = _prevScreenTouch;
-                for (int i = 0; i < Input.touchCount; i++)
-                {
-                    if (Input.GetTouch(i).fingerId == _draggingFingerId)
-                        screenPoint = Input.GetTouch(i).position;
-                }
+                screenPoint = TryGetDraggingTouch(out Touch touch) ? touch.position : _prevScreenTouch;
 
                 _prevScreenTouch = screenPoint;
             }
@@ -487,14 +482,23 @@ namespace ZalraTia
                 return true;
             }
 
+            return !TryGetDraggingTouch(out Touch touch) || touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
+        }
+
+        /// <summary>
+        /// The dragging finger's touch, while that finger is on the screen.
+        /// </summary>
+        private bool TryGetDraggingTouch(out Touch touch)
+        {
             for (int i = 0; i < Input.touchCount; i++)
             {
-                Touch touch = Input.GetTouch(i);
+                touch = Input.GetTouch(i);
                 if (touch.fingerId == _draggingFingerId)
-                    return touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
+                    return true;
             }
 
-            return true;
+            touch = default;
+            return false;
         }
 
         /// <summary>

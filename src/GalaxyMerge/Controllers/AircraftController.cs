@@ -190,7 +190,8 @@ namespace GalaxyMerge.Controllers
                 return;
             }
 
-            if (EnemyController.Instance.ActiveEnemies.Count > 1 && WaveController.Instance.CurrentWave != null && !WaveController.Instance.CurrentWave.IsBoss)
+            bool enemySlots = WaveController.Instance.CurrentWave != null && !WaveController.Instance.CurrentWave.IsBoss;
+            if (EnemyController.Instance.ActiveEnemies.Count > 1 && enemySlots)
                 activeAircraftsCount -= EnemyController.Instance.ActiveEnemies.Count;
 
             if (activeAircraftsCount > 0)
@@ -202,7 +203,7 @@ namespace GalaxyMerge.Controllers
                 }
             }
 
-            if (WaveController.Instance.CurrentWave != null && !WaveController.Instance.CurrentWave.IsBoss)
+            if (enemySlots)
             {
                 int order = 0;
                 foreach (EnemyBehaviour enemy in EnemyController.Instance.ActiveEnemies)
