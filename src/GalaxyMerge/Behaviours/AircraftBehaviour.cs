@@ -18,7 +18,7 @@ namespace GalaxyMerge.Behaviours
         private const string _boxStartAnim = "startBox";
         private const string _boxOpenAnim = "openBox";
 
-        public System.Action<AircraftAction> OnAricraftActionChanged;
+        public System.Action<AircraftAction> OnAircraftActionChanged;
         public System.Action OnBoxOpened;
 
         public AircraftState State { get; private set; }
@@ -148,7 +148,7 @@ namespace GalaxyMerge.Behaviours
         public void SetAction(AircraftAction action)
         {
             CurrentAction = action;
-            OnAricraftActionChanged?.Invoke(action);
+            OnAircraftActionChanged?.Invoke(action);
 
             switch (action)
             {
@@ -543,8 +543,8 @@ namespace GalaxyMerge.Behaviours
 
             if (CurrentAction == AircraftAction.IsOffScreen)
             {
-                var pos = (new Vector2(OffScreenSide * 10, Body.position.y) - Body.position).normalized * 8;
-                Body.velocity = Vector2.Lerp(Body.velocity, pos, Time.deltaTime * 2f);
+                var offScreenVelocity = (new Vector2(OffScreenSide * 10, Body.position.y) - Body.position).normalized * 8;
+                Body.velocity = Vector2.Lerp(Body.velocity, offScreenVelocity, Time.deltaTime * 2f);
                 return;
             }
 

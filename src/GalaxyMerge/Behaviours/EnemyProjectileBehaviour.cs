@@ -33,18 +33,18 @@ namespace GalaxyMerge.Behaviours
 
         public virtual void Process()
         {
-            Vector2 _cachedBodyVelocity = Body.velocity;
-            float angle = Mathf.Atan2(_cachedBodyVelocity.y, _cachedBodyVelocity.x) * Mathf.Rad2Deg - 90f;
+            Vector2 velocity = Body.velocity;
+            float angle = Mathf.Atan2(velocity.y, velocity.x) * Mathf.Rad2Deg - 90f;
             Body.MoveRotation(angle);
             Body.angularVelocity = 0f;
         }
 
         protected virtual void OnCollisionWithAircraft(AircraftBehaviour aircraft)
         {
-            Vector2 _cachedBodyPosition = Body.position;
-            var dir = (aircraft.Body.position - _cachedBodyPosition).normalized;
+            Vector2 position = Body.position;
+            var dir = (aircraft.Body.position - position).normalized;
             aircraft.Body.AddForce(_force * dir * aircraft.Body.mass);
-            _explosionEffect.Play(_cachedBodyPosition);
+            _explosionEffect.Play(position);
             EnemyProjectileController.Instance.DestroyProjectile(this);
         }
 

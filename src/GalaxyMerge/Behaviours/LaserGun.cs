@@ -22,7 +22,7 @@ namespace GalaxyMerge.Behaviours
             _laser.SetUp();
             _beamGO.SetActive(false);
             _beamActive = false;
-            aircraftBehaviour.OnAricraftActionChanged += StopSound;
+            aircraftBehaviour.OnAircraftActionChanged += StopSound;
         }
 
         public override void Init()
@@ -69,8 +69,7 @@ namespace GalaxyMerge.Behaviours
                 }
                 else
                 {
-                    Vector3 endPos = new Vector3(-10000, 0f);
-                    _laser.SetBeam(_currentDirection, 100f, endPos);
+                    _laser.SetBeam(_currentDirection, 100f, new Vector3(-10000, 0f));
                 }
             }
         }

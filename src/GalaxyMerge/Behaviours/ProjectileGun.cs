@@ -55,18 +55,18 @@ namespace GalaxyMerge.Behaviours
                 return;
             }
 
-            bool alreadyTargeting;
+            bool hasTargetAhead;
             RaycastHit2D hit;
-            EnemyBehaviour enemy = GetClosestEnemy(out alreadyTargeting, out hit);
+            EnemyBehaviour enemy = GetClosestEnemy(out hasTargetAhead, out hit);
 
             if (alwaysShoot)
             {
-                alreadyTargeting = true;
+                hasTargetAhead = true;
             }
 
             if (enemy || alwaysShoot)
             {
-                if (((alreadyTargeting) && (Primary)) || ((!alreadyTargeting) && (!Primary)) && _needsTarget || !_needsTarget)
+                if (((hasTargetAhead) && (Primary)) || ((!hasTargetAhead) && (!Primary)) && _needsTarget || !_needsTarget)
                 {
                     if ((Time.time - LastShotTime) >= stats.FireRate)
                     {

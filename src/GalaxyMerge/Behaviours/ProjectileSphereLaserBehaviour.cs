@@ -100,7 +100,7 @@ namespace GalaxyMerge.Behaviours
             return -1;
         }
 
-        int EnemyBeingShot(EnemyBehaviour enemy)
+        int FindLaserIndex(EnemyBehaviour enemy)
         {
             for (int i = 0; i < _lasers.Count; i++)
             {
@@ -123,10 +123,9 @@ namespace GalaxyMerge.Behaviours
 
         void ShootAt(EnemyBehaviour enemy)
         {
-            var targetPos = transform.position;
             var enemyPos = (Vector3)enemy.Body.position;
 
-            int laserIndex = EnemyBeingShot(enemy);
+            int laserIndex = FindLaserIndex(enemy);
 
             if (laserIndex == -1)
             {
@@ -138,7 +137,7 @@ namespace GalaxyMerge.Behaviours
                 return;
             }
 
-            _lasers[laserIndex].SetBeam(targetPos, enemyPos);
+            _lasers[laserIndex].SetBeam(transform.position, enemyPos);
 
             if (_laserStatus[laserIndex].damageTime < Time.time)
             {

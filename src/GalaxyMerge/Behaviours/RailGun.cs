@@ -28,7 +28,7 @@ namespace GalaxyMerge.Behaviours
         private string _beamAnimation;
         private int _beamAnimHash;
 
-        private float _beamTimer;
+        private float _beamEndTime;
         private Vector2 _currentDirection;
         private float _prevDamageTime = 0;
         private bool _beamActive;
@@ -44,17 +44,17 @@ namespace GalaxyMerge.Behaviours
 
         protected override void OnProcess(GunStats stats, bool alwaysShoot)
         {
-            bool alreadyTargeting;
+            bool hasTargetAhead;
             Vector2 shootPos = ShootingPoint.position;
             RaycastHit2D hit;
-            EnemyBehaviour enemy = GetClosestEnemy(out alreadyTargeting, out hit);
+            EnemyBehaviour enemy = GetClosestEnemy(out hasTargetAhead, out hit);
 
             if (alwaysShoot)
             {
-                alreadyTargeting = true;
+                hasTargetAhead = true;
             }
 
-            if (((alreadyTargeting) && (Primary)) || ((!alreadyTargeting) && (!Primary)))
+            if (((hasTargetAhead) && (Primary)) || ((!hasTargetAhead) && (!Primary)))
             {
                 if ((Time.time - LastShotTime) >= stats.FireRate && !_beamActive)
                 {
@@ -64,7 +64,7 @@ namespace GalaxyMerge.Behaviours
                     _beamActive = true;
                     _beam.gameObject.SetActive(true);
                     _beamEnd.gameObject.SetActive(true);
-                    _beamTimer = Time.time + _beamTime;
+                    _beamEndTime = Time.time + _beamTime;
                 }
 
             }
@@ -73,7 +73,7 @@ namespace GalaxyMerge.Behaviours
                 _beamEnd.gameObject.SetActive(false);
             }
 
-            if (Time.time > _beamTimer)
+            if (Time.time > _beamEndTime)
             {
                 _beamActive = false;
                 _beamGO.SetActive(false);

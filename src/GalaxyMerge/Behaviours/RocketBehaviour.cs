@@ -169,10 +169,10 @@ namespace GalaxyMerge.Behaviours
             //Navigate!
             if (Target && !Target.Dead)
             {
-                Vector2 target = Target.Position - Body.position;
-                float dist = Mathf.Sqrt(target.x * target.x + target.y * target.y);
+                Vector2 toTarget = Target.Position - Body.position;
+                float dist = Mathf.Sqrt(toTarget.x * toTarget.x + toTarget.y * toTarget.y);
 
-                Vector2 velocity = Mathf.Min(_maxSpeed * (dist / _slowingDistance), _maxSpeed) / dist * target.normalized;
+                Vector2 velocity = Mathf.Min(_maxSpeed * (dist / _slowingDistance), _maxSpeed) / dist * toTarget.normalized;
                 velocity *= _velocityMultiplier;
                 Body.AddForce(velocity);
                 Body.rotation = Body.velocity.ToAngle2D();

@@ -31,23 +31,23 @@ namespace GalaxyMerge.Behaviours
                 return;
             }
 
-            bool targetNear = false;
+            bool hasTargetAhead = false;
 
             RaycastHit2D hit;
             EnemyBehaviour enemy = null;
             if (alwaysShoot)
             {
                 enemy = GetEnemyAhead();
-                targetNear = enemy != null;
+                hasTargetAhead = enemy != null;
             }
             else
             {
-                enemy = GetClosestEnemy(out targetNear, out hit);
+                enemy = GetClosestEnemy(out hasTargetAhead, out hit);
             }
 
             if (enemy)
             {
-                if (((targetNear) && (Primary)) || ((!targetNear) && (!Primary)))
+                if (((hasTargetAhead) && (Primary)) || ((!hasTargetAhead) && (!Primary)))
                 {
                     if (enemy)
                     {

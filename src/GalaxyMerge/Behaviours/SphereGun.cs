@@ -42,9 +42,9 @@ namespace GalaxyMerge.Behaviours
         {
             Vector2 shootPos = ShootingPoint.position;
 
-            bool alreadyTargeting;
+            bool hasTargetAhead;
             RaycastHit2D hit;
-            EnemyBehaviour enemy = GetClosestEnemy(out alreadyTargeting, out hit);
+            EnemyBehaviour enemy = GetClosestEnemy(out hasTargetAhead, out hit);
 
             if (enemy != null)
             {

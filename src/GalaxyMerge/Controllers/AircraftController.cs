@@ -208,10 +208,9 @@ namespace GalaxyMerge.Controllers
                 int order = 0;
                 foreach (EnemyBehaviour enemy in EnemyController.Instance.ActiveEnemies)
                 {
-                    Vector3 enemyPosition = enemy.Position;
                     var aircraftSlot = new AircraftSlot()
                     {
-                        Point = enemyPosition,
+                        Point = enemy.Position,
                         Rank = order,
                         EnemyIndex = order
                     };
@@ -431,14 +430,14 @@ namespace GalaxyMerge.Controllers
                 aircraftBehaviour.BoxStartAnim(boxConfig);
                 cont.Slot.EnableLevelText(false);
 
-                var value = aircraftBehaviour;
+                var aircraft = aircraftBehaviour;
 				if (TutorialData.Data.Step > 7)
 				{
 					SwiftRoutine.Schedule(() => {
 	                    if (cont.Locked)
 	                    {
 	                        cont.Locked = false;
-	                        Unlock(value);
+	                        Unlock(aircraft);
 	                    }
 	                }, 4f);
 				}

@@ -89,15 +89,15 @@ namespace GalaxyMerge.Controllers
             _enemyBuffer.Clear();
             for (int i = 0; i < hitCount; i++)
             {
-                var hitBuffer = _raycastBuffer[i];
+                var rayHit = _raycastBuffer[i];
                 
                 // Fills the buffer with the collider's EnemyBehaviour components; a hit without
                 // one leaves it empty and is skipped.
-                hitBuffer.collider.GetComponents(_enemyBuffer);
-                if (_enemyBuffer.Count > 0 && minDistance > hitBuffer.distance)
+                rayHit.collider.GetComponents(_enemyBuffer);
+                if (_enemyBuffer.Count > 0 && minDistance > rayHit.distance)
                 {
-                    minDistance = hitBuffer.distance;
-                    hit = hitBuffer;
+                    minDistance = rayHit.distance;
+                    hit = rayHit;
                     result = _enemyBuffer[0];
                 }
             }
@@ -129,12 +129,12 @@ namespace GalaxyMerge.Controllers
         
             // The pattern index is the count minus one: with three enemies, pattern 2 is used and
             // enemies 0, 1 and 2 take its slots 0, 1 and 2.
-            var slotIndex = _activeEnemies.Count - 1;
-            if (slotIndex >= _slotPatterns.Length)
+            var patternIndex = _activeEnemies.Count - 1;
+            if (patternIndex >= _slotPatterns.Length)
             {
                 Debug.LogError("Too much enemies! Not enough patterns");
             }
-            var slotPattern = _slotPatterns[slotIndex];
+            var slotPattern = _slotPatterns[patternIndex];
 
             for (var i = 0; i < _activeEnemies.Count; i++)
             {

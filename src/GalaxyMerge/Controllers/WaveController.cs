@@ -72,15 +72,14 @@ namespace GalaxyMerge.Controllers
 
             EnemyController.Instance.Prepare();
 
-            var normalWavesMultiplier = 1.0f;
             float waveMultiplier =
                 Mathf.Pow(GlobalConfigManager.Main.WaveMultiplier, StateData.Data.NormalWaveMultiplier);
             float xWaveMultiplier =
                 Mathf.Pow(GlobalConfigManager.Main.WaveMultiplierX, StateData.Data.DifficultWaveMultiplier);
-            normalWavesMultiplier = waveMultiplier * xWaveMultiplier;
-            if (normalWavesMultiplier <= 0)
+            float waveHpMultiplier = waveMultiplier * xWaveMultiplier;
+            if (waveHpMultiplier <= 0)
             {
-                normalWavesMultiplier = 1.0f;
+                waveHpMultiplier = 1.0f;
             }
 
             var waveConfig = WaveConfigManager.Instance.Items[StateData.Data.WaveIndex];
@@ -90,13 +89,13 @@ namespace GalaxyMerge.Controllers
             {
                 MusicManager.Instance.OnBossBegin();
             }
-            var waveIndex = StateData.Data.CurrentWave.GetValue();
-            var waveHp = waveConfig.Hp.GetValue().MultiplyByFloat(normalWavesMultiplier, 1000);
+            var waveNumber = StateData.Data.CurrentWave.GetValue();
+            var waveHp = waveConfig.Hp.GetValue().MultiplyByFloat(waveHpMultiplier, 1000);
             var bossIndex = StateData.Data.BossIndex.GetValue();
             _bossTimer = GlobalConfigManager.Main.BossCooldown;
 
         
-            _currentWave = new Wave(waveHp, waveConfig.EnemiesAmount, waveConfig.MaxEnemiesOnScreen, waveIndex,bossIndex, isBoss);
+            _currentWave = new Wave(waveHp, waveConfig.EnemiesAmount, waveConfig.MaxEnemiesOnScreen, waveNumber,bossIndex, isBoss);
             
             _enemyConfigsBuffer.Clear();
             foreach (var enemyId in waveConfig.Enemies)
@@ -117,10 +116,10 @@ namespace GalaxyMerge.Controllers
 
             while (_currentWave.EnemiesToSpawn.Count < waveConfig.EnemiesAmount)
             {
-                var hpCoeff = _enemyConfigsBuffer.Random();
+                var enemyConfig = _enemyConfigsBuffer.Random();
                 var spawn = _enemySpawnPool.Pick();
-                spawn.Hp = _averageHp.MultiplyByFloat(hpCoeff.HpCoefficient, 1000);
-                spawn.Id = hpCoeff.Id;
+                spawn.Hp = _averageHp.MultiplyByFloat(enemyConfig.HpCoefficient, 1000);
+                spawn.Id = enemyConfig.Id;
                 hpLeft -= spawn.Hp;
                 _currentWave.EnemiesToSpawn.Add(spawn);
             }
