@@ -186,7 +186,7 @@ namespace GalaxyMerge.Tests
                 }
             });
             // No free aircraft drops in while the hints are watched.
-            ShopManager.Instance.GetFreeDrop = false;
+            ShopManager.Instance.FreeDropEnabled = false;
             return game;
         }
 

@@ -16,16 +16,16 @@ namespace GalaxyMerge.Managers
 
         private bool adsDisabled;
 
-        int intWindows = 0;
+        int shopOpens = 0;
 
-        public bool ShowInt()
+        public bool ShouldShowInterstitial()
         {
             if (AdsData.Data.adsDisabled || !(TutorialData.Data.Completed || TutorialData.Data.Step >= 10))
                 return false;
-            intWindows++;
-            if(intWindows >= GlobalConfigManager.Main.ShopOpensToShowInterstitial)
+            shopOpens++;
+            if(shopOpens >= GlobalConfigManager.Main.ShopOpensToShowInterstitial)
             {
-                intWindows = 0;
+                shopOpens = 0;
                 return true;
             }
             return false;

@@ -113,7 +113,7 @@ namespace GalaxyMerge.Managers
         /// <summary>
         /// While false, free drops are held back but the interval keeps elapsing.
         /// </summary>
-        public bool GetFreeDrop = true;
+        public bool FreeDropEnabled = true;
 
         public void DoUpdate()
         {
@@ -126,7 +126,7 @@ namespace GalaxyMerge.Managers
 
             if (Time.time - _lastFreeDrop > GlobalConfigManager.Main.FreeDropFrequency && AircraftController.Instance.Merger.CanDrag)
             {
-                if (!GetFreeDrop) return;
+                if (!FreeDropEnabled) return;
 
                 // With no empty slot the timestamp stays unchanged, so the drop is retried every
                 // frame until a slot frees.

@@ -15,13 +15,11 @@ namespace GalaxyMerge.Profile
 	{
 		public override AircraftDataContainer GetDefaultData()
 		{
-			var result = new AircraftDataContainer
+			return new AircraftDataContainer
 			{
 				AircraftStates = new List<AircraftState>(),
 				AircraftPrices = new List<AircraftPriceData>(),
 			};
-
-			return result;
 		}
 
 		public static void UpgradeAircraftPrice(AircraftConfig config)

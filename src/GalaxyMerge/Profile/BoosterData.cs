@@ -9,12 +9,11 @@ namespace GalaxyMerge.Profile
 	{
 		public override BoosterData.BoosterDataContainer GetDefaultData()
 		{
-			var result = new BoosterDataContainer
+			return new BoosterDataContainer
 			{
 				ActiveBoosters = new List<BoosterState>(),
 				LastSpawnTime = DateTime.Now.ToString()
 			};
-			return result;
 		}
 
 		public static void ActivateBooster(Booster booster)

@@ -15,13 +15,12 @@ namespace GalaxyMerge.Profile
 
 		public override DailyLoginContainer GetDefaultData()
 		{
-			var result = new DailyLoginContainer
+			return new DailyLoginContainer
 			{
 				CurrentDay = 0,
 				CurrentStreak = 0,
 				LastLoginDate = DateTime.Now.AddHours(-DateTime.Now.Hour).ToString()
 			};
-			return result;
 		}
 	}
 }

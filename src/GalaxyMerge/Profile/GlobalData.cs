@@ -13,11 +13,10 @@ namespace GalaxyMerge.Profile
 
 		public override GlobalDataContainer GetDefaultData()
 		{
-			var result = new GlobalDataContainer()
+			return new GlobalDataContainer()
 			{
 				RatedApp = false
 			};
-			return result;
 		}
 	}
 }

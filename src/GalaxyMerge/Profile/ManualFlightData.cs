@@ -15,8 +15,7 @@ namespace GalaxyMerge.Profile
 
 		public override ManualFlightDataContainer GetDefaultData()
 		{
-			var result = new ManualFlightDataContainer();
-			return result;
+			return new ManualFlightDataContainer();
 		}
 	}
 }

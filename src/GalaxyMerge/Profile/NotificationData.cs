@@ -22,11 +22,10 @@ namespace GalaxyMerge.Profile
 
         public override NotificationDataContainer GetDefaultData()
 		{
-			var result = new NotificationDataContainer()
+			return new NotificationDataContainer()
 			{
                 Notifications = new List<SetNotification>()
             };
-			return result;
 		}
 	}
 }

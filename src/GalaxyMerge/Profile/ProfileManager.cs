@@ -44,8 +44,7 @@ namespace GalaxyMerge.Profile
 
 	    public static void Save()
 	    {
-	        string saveString = GetJson();
-	        PlayerPrefs.SetString(PREFS_SAVE_KEY, saveString);
+	        PlayerPrefs.SetString(PREFS_SAVE_KEY, GetJson());
 	        PlayerPrefs.Save();
 	    }
 
@@ -103,8 +102,7 @@ namespace GalaxyMerge.Profile
 	    {
 	        if (PlayerPrefs.HasKey(PREFS_SAVE_KEY))
 	        {
-	            var data = JsonConvert.DeserializeObject<ProfileData>(PlayerPrefs.GetString(PREFS_SAVE_KEY));
-	            return data;
+	            return JsonConvert.DeserializeObject<ProfileData>(PlayerPrefs.GetString(PREFS_SAVE_KEY));
 	        }
 	        else
 	        {
@@ -122,30 +120,30 @@ namespace GalaxyMerge.Profile
 	}
 
 
-	public abstract class ProfileNode<T,T1> where T:class, new() where T1:ProfileNode<T,T1>,new()
+	public abstract class ProfileNode<TData,TNode> where TData:class, new() where TNode:ProfileNode<TData,TNode>,new()
 	{
-	    private static T1 _instance;
-	    private static T _data;
+	    private static TNode _instance;
+	    private static TData _data;
 
-		public abstract T GetDefaultData();
+		public abstract TData GetDefaultData();
 		
-	    public static T Data
+	    public static TData Data
 	    {
 	        get
 	        {
 	            if (_instance == null)
 	            {
-	                _instance = new T1();
+	                _instance = new TNode();
 	            }
 
 	            // After ProfileManager.DeleteAll the profile no longer holds the cached node: read it anew.
-	            if (_data == null || ProfileManager.GetNode<T>() != _data)
+	            if (_data == null || ProfileManager.GetNode<TData>() != _data)
 	            {
-	                _data = ProfileManager.GetNode<T>();
+	                _data = ProfileManager.GetNode<TData>();
 	                if (_data == null)
 	                {
 	                    _data = _instance.GetDefaultData();
-	                    Debug.Log("Creating default node: " + typeof(T).Name);
+	                    Debug.Log("Creating default node: " + typeof(TData).Name);
 	                    ProfileManager.SaveNode(_data);
 	                }
 	                return _data;

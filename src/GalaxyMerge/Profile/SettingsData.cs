@@ -13,12 +13,11 @@ namespace GalaxyMerge.Profile
 
 		public override BasicDataContainer GetDefaultData()
 		{
-			var result = new BasicDataContainer()
+			return new BasicDataContainer()
 			{
 				EnableMusic = true,
 				EnableSound = true
 			};
-			return result;
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace GalaxyMerge.Profile
 	{
 		public override ShopDataContainer GetDefaultData()
 		{
-			var result = new ShopDataContainer
+			return new ShopDataContainer
 			{
 				Gold = new SerializedBigInteger(100),
 				Gems = new SerializedBigInteger(GlobalConfigManager.Main.StartGems.GetValue()),
@@ -18,8 +18,6 @@ namespace GalaxyMerge.Profile
 				LastAircraftForAdWatchTime = (DateTime.Now - TimeSpan.FromDays(1)).ToString(), 
 				LastFreeUpgradeTime = (DateTime.Now - TimeSpan.FromDays(1)).ToString()
 			};
-
-			return result;
 		}
 
 		[Serializable]

@@ -15,11 +15,10 @@ namespace GalaxyMerge.Profile
 
 		public override TotalGoldDataContainer GetDefaultData()
 		{
-			var result = new TotalGoldDataContainer
+			return new TotalGoldDataContainer
 			{
 				TotalGold = new SerializedBigInteger(GlobalConfigManager.Main.StartGold.GetValue())
 			};
-			return result;
 		}
 	}
 }

@@ -14,8 +14,7 @@ namespace GalaxyMerge.Profile
 
 		public override TutorialDataContainer GetDefaultData()
 		{
-			var result = new TutorialDataContainer();
-			return result;
+			return new TutorialDataContainer();
 		}
 	}
 }

@@ -69,11 +69,10 @@ namespace GalaxyMerge.Profile
 					Level = -1
 				});
 			}
-			var result = new UpgradeDataContainer
+			return new UpgradeDataContainer
 			{
 				Upgrades = snapshots
 			};
-			return result;
 		}
 
 		[System.Serializable]

@@ -1,5 +1,4 @@
 using GalaxyMerge.Model;
-using System.Numerics;
 
 namespace GalaxyMerge.Profile
 {
@@ -18,16 +17,14 @@ namespace GalaxyMerge.Profile
 
 		public override WaveDataContainer GetDefaultData()
 		{
-			var result = new WaveDataContainer()
+			return new WaveDataContainer()
 			{
 				NormalWaveMultiplier = 0,
 				DifficultWaveMultiplier = 0,
-				CurrentWave = new SerializedBigInteger((BigInteger)0),
+				CurrentWave = new SerializedBigInteger(0),
 				WaveIndex = 0,
-				BossIndex = new SerializedBigInteger((BigInteger)0)
+				BossIndex = new SerializedBigInteger(0)
 			};
-
-			return result;
 		}
 	}
 }

@@ -65,7 +65,7 @@ namespace GalaxyMerge.Tutorial
             SingletonBehaviour<IngameAssistLogic>.Instance.ActivateAssistLogic(true);
             ProfileNode<TutorialData.TutorialDataContainer, TutorialData>.Save();
 
-            SingletonBehaviour<ShopManager>.Instance.GetFreeDrop = true;
+            SingletonBehaviour<ShopManager>.Instance.FreeDropEnabled = true;
             SingletonBehaviour<BoosterController>.Instance.CanSpawnBooster = true;
             Window.Get<GamePlayWindow>().EnableAllButtons(true);
             MergeController.Instance.CanBuySuggested = true;

@@ -22,7 +22,7 @@ namespace GalaxyMerge.Tutorial
         
         public override void OnStepStart()
         {
-            SingletonBehaviour<ShopManager>.Instance.GetFreeDrop = false;
+            SingletonBehaviour<ShopManager>.Instance.FreeDropEnabled = false;
             SingletonBehaviour<BoosterController>.Instance.CanSpawnBooster = false;
             Window.Get<GamePlayWindow>().EnableAllButtons(false);
             MergeController.Instance.CanBuySuggested = true;
@@ -70,10 +70,7 @@ namespace GalaxyMerge.Tutorial
                 if (_mergedPlanes)
                     yield break;
                 
-                var pos1 = _aircraft1.transform;
-                var pos2 = _aircraft2.transform.position;
-                
-                SingletonBehaviour<TutorialController>.Instance.ShowFingerDragAnim(pos1, pos2, 1f, false);
+                SingletonBehaviour<TutorialController>.Instance.ShowFingerDragAnim(_aircraft1.transform, _aircraft2.transform.position, 1f, false);
                 
                 yield return new WaitForSeconds(2.5f);
             }

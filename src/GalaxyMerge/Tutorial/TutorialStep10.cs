@@ -74,7 +74,7 @@ namespace GalaxyMerge.Tutorial
 
             SwiftRoutine.Start(PointFingerAtUpgrade());
             
-            upgradesWindow.UpgradeShopWindowPanel.Items[0].OnItemBought += WaitTillWindowClosed;
+            upgradesWindow.UpgradeShopWindowPanel.Items[0].OnItemBought += OnUpgradeBought;
         }
 
         private IEnumerator PointFingerAtUpgrade()
@@ -90,12 +90,12 @@ namespace GalaxyMerge.Tutorial
             }
         }
 
-        private void WaitTillWindowClosed()
+        private void OnUpgradeBought()
         {
             _upgradeBought = true;
             upgradesWindow.ShopButton.interactable = true;
             SingletonBehaviour<TutorialController>.Instance.StopFingerAnim();
-            upgradesWindow.UpgradeShopWindowPanel.Items[0].OnItemBought -= WaitTillWindowClosed;
+            upgradesWindow.UpgradeShopWindowPanel.Items[0].OnItemBought -= OnUpgradeBought;
             upgradesWindow.BlockExit = false;
             CompleteStep();
         }

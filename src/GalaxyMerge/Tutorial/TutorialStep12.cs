@@ -17,7 +17,7 @@ namespace GalaxyMerge.Tutorial
   public class TutorialStep12 : TutorialStep
   {
     bool completed;
-    private bool _boughtUpgrade;
+    private bool _boughtBooster;
     private DialogueWindow _dialogueWindow;
     private DamageBoosterWindow _boosterWindow;
 
@@ -68,12 +68,12 @@ namespace GalaxyMerge.Tutorial
 
       TutorialController.Instance.StopFingerAnim();
       SwiftRoutine.Start(PointFingerAtBuyForGems());
-      _boosterWindow.OnBuyForGems += WaitTillWindowClosed;
+      _boosterWindow.OnBuyForGems += OnBoosterBought;
     }
 
     IEnumerator PointFingerAtBuyForGems()
     {
-      while (!_boughtUpgrade)
+      while (!_boughtBooster)
       {
         yield return new WaitForSeconds(.5f);
         TutorialController.Instance.ShowFingerClickAnim(_boosterWindow.GemButton.transform);
@@ -81,10 +81,10 @@ namespace GalaxyMerge.Tutorial
       }
     }
 
-    private void WaitTillWindowClosed()
+    private void OnBoosterBought()
     {
-      _boughtUpgrade = true;
-      _boosterWindow.OnBuyForGems -= WaitTillWindowClosed;
+      _boughtBooster = true;
+      _boosterWindow.OnBuyForGems -= OnBoosterBought;
       _boosterWindow.BlockExit = false;
       TutorialController.Instance.StopFingerAnim();
       _boosterWindow.OnWindowClosed += BossFight;

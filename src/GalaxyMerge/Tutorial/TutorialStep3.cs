@@ -19,7 +19,7 @@ namespace GalaxyMerge.Tutorial
     public override void OnStepStart()
     {
       completed = true;
-      ShopManager.Instance.GetFreeDrop = false;
+      ShopManager.Instance.FreeDropEnabled = false;
       BoosterController.Instance.CanSpawnBooster = false;
       Window.Get<GamePlayWindow>().EnableAllButtons(false);
       MergeController.Instance.CanBuySuggested = false;

@@ -24,7 +24,7 @@ namespace GalaxyMerge.Tutorial
 
     public override void OnStepStart()
     {
-      ShopManager.Instance.GetFreeDrop = false;
+      ShopManager.Instance.FreeDropEnabled = false;
       BoosterController.Instance.CanSpawnBooster = false;
       Window.Get<GamePlayWindow>().EnableAllButtons(false);
       MergeController.Instance.CanBuySuggested = false;
@@ -51,7 +51,7 @@ namespace GalaxyMerge.Tutorial
       _activatedPlane = true;
       
       TutorialController.Instance.StopFingerAnim();
-      ShopManager.Instance.GetFreeDrop = false;
+      ShopManager.Instance.FreeDropEnabled = false;
       BoosterController.Instance.CanSpawnBooster = false;
       Window.Get<GamePlayWindow>().EnableAllButtons(false);
       MergeController.Instance.CanBuySuggested = false;

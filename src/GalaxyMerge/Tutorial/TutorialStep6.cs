@@ -20,7 +20,7 @@ namespace GalaxyMerge.Tutorial
 
     public override void OnStepStart()
     {
-      ShopManager.Instance.GetFreeDrop = true;
+      ShopManager.Instance.FreeDropEnabled = true;
       BoosterController.Instance.CanSpawnBooster = false;
       Window.Get<GamePlayWindow>().EnableAllButtons(false);
       MergeController.Instance.CanBuySuggested = false;
@@ -35,7 +35,7 @@ namespace GalaxyMerge.Tutorial
 
     private void CompleteStep()
     {
-      ShopManager.Instance.GetFreeDrop = false;
+      ShopManager.Instance.FreeDropEnabled = false;
       ShopManager.Instance.OnFreeDrop -= CompleteStep;
       SwiftRoutine.Start(WaitCoroutine());
       MergeController.Instance.CanDrag = false;

@@ -17,7 +17,7 @@ namespace GalaxyMerge.Tutorial
 
     public override void OnStepStart()
     {
-      ShopManager.Instance.GetFreeDrop = false;
+      ShopManager.Instance.FreeDropEnabled = false;
       BoosterController.Instance.CanSpawnBooster = false;
       Window.Get<GamePlayWindow>().EnableAllButtons(false);
       MergeController.Instance.CanBuySuggested = false;

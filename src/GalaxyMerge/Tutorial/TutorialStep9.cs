@@ -19,7 +19,7 @@ namespace GalaxyMerge.Tutorial
 
     public override void OnStepStart()
     {
-      ShopManager.Instance.GetFreeDrop = true;
+      ShopManager.Instance.FreeDropEnabled = true;
       BoosterController.Instance.CanSpawnBooster = false;
       Window.Get<GamePlayWindow>().EnableAllButtons(false);
       Window.Get<GamePlayWindow>().ShopButton.interactable = true;

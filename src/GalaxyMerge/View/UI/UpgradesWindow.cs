@@ -81,7 +81,7 @@ namespace GalaxyMerge.View.UI
             AircraftShopWindowPanel.Hide();
             UpgradeShopWindowPanel.Hide();
 
-            if (AdManager.Instance.ShowInt() && Ad.IsAdReady(AdType.Interstitial) && !Window.Get<FreeUpgradeWindow>().IsShown) 
+            if (AdManager.Instance.ShouldShowInterstitial() && Ad.IsAdReady(AdType.Interstitial) && !Window.Get<FreeUpgradeWindow>().IsShown) 
             {
                 Ad.Show(AdType.Interstitial, AdPlaces.Interstitial);
             }
