@@ -73,7 +73,7 @@ namespace GalaxyMerge.Visuals
 
         private int _opacityId;
         private int _offsetXId;
-        private int _propId;
+        private int _mainTexId;
 
         /// <summary>
         /// Overwritten on every SwitchZone call, even one ignored because a switch is running, so
@@ -90,7 +90,7 @@ namespace GalaxyMerge.Visuals
         {
             _opacityId = Shader.PropertyToID("_Opacity");
             _offsetXId = Shader.PropertyToID("_OffsetX");
-            _propId = Shader.PropertyToID("_MainTex");
+            _mainTexId = Shader.PropertyToID("_MainTex");
 
             foreach (var layer in _layers)
             {

@@ -56,10 +56,10 @@ namespace GalaxyMerge.View.UI
 
         public void OnBuyForAdClick()
         {
-            Swift.Ads.Ad.Show(Swift.Ads.AdType.Rewarded,AdPlaces.AdditionalAircraft,AdsUpgrade);
+            Swift.Ads.Ad.Show(Swift.Ads.AdType.Rewarded,AdPlaces.AdditionalAircraft,OnAdFinished);
         }
 
-        public void AdsUpgrade(bool finished)
+        public void OnAdFinished(bool finished)
         {
             if (finished)
             {

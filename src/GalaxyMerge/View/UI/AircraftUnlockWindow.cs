@@ -61,15 +61,15 @@ namespace GalaxyMerge.View.UI
 
         private IEnumerator Hiding()
         {
-            var lerp = 1f;
-            while (lerp > 0f)
+            var alpha = 1f;
+            while (alpha > 0f)
             {
                 foreach (var aircraft in aircrafts)
                 {
-                    aircraft.color = aircraft.color.SetAlpha(lerp);
+                    aircraft.color = aircraft.color.SetAlpha(alpha);
                 }
 
-                lerp -= Time.deltaTime / 0.5f;
+                alpha -= Time.deltaTime / 0.5f;
                 yield return null;
             }
         }

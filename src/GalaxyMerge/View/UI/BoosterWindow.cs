@@ -51,8 +51,7 @@ namespace GalaxyMerge.View.UI
                     {
                         TotalGoldData.Data.TotalGold = new Model.SerializedBigInteger(new System.Numerics.BigInteger(10000));
                     }
-                    System.Numerics.BigInteger amount = TotalGoldData.Data.TotalGold.GetValue();
-                    amount = amount.MultiplyByFloat(boosterConfig.Value);                        
+                    var amount = TotalGoldData.Data.TotalGold.GetValue().MultiplyByFloat(boosterConfig.Value);
                     _descText.text = string.Format(Local.Translate(boosterConfig.Desc),
                                             amount.ToPrettyString());
                 }

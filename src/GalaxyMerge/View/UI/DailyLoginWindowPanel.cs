@@ -98,10 +98,10 @@ namespace GalaxyMerge.View.UI
 
         private void ReceiveDailyReward()
         {
-            int order = DailyLoginData.Data.CurrentDay-1;
+            int dayIndex = DailyLoginData.Data.CurrentDay-1;
             var window = Window.Get<DailyRewardWindow>();
-            DailyLoginConfig item = Items[order].Item;
-            Items[order].RecieveItem();
+            DailyLoginConfig item = Items[dayIndex].Item;
+            Items[dayIndex].RecieveItem();
             window.ShowReward("Your reward", item.Description, item.PrefabWithEffect);
             window.OnWindowClosed += OpeningStreakRewardWindow;
             
@@ -122,8 +122,8 @@ namespace GalaxyMerge.View.UI
         private void ReceiveStreakReward()
         {
             var window = Window.Get<DailyRewardWindow>();
-            int order = DailyLoginData.Data.CurrentDay-1;
-            DailyLoginConfig item = Items[order].Item;
+            int dayIndex = DailyLoginData.Data.CurrentDay-1;
+            DailyLoginConfig item = Items[dayIndex].Item;
             int streakReward = DailyLoginData.Data.CurrentStreak;
             window.ShowReward("Your reward for login streak", streakReward + " gems", null);
             ShopManager.Instance.Gems += streakReward;
@@ -138,8 +138,8 @@ namespace GalaxyMerge.View.UI
             }
             if(ReadyToReceive())
             {
-                int order = DailyLoginData.Data.CurrentDay == 0?0:DailyLoginData.Data.CurrentDay-1;
-                Items[order].SetAvailable();
+                int dayIndex = DailyLoginData.Data.CurrentDay == 0?0:DailyLoginData.Data.CurrentDay-1;
+                Items[dayIndex].SetAvailable();
             }
         }
 

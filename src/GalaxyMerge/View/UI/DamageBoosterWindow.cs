@@ -81,10 +81,10 @@ namespace GalaxyMerge.View.UI
 
         public void OnBuyForAdClick()
         {
-            Swift.Ads.Ad.Show(Swift.Ads.AdType.Rewarded, AdPlaces.DamageBooster, (Action<bool>)AdsUpgrade);
+            Swift.Ads.Ad.Show(Swift.Ads.AdType.Rewarded, AdPlaces.DamageBooster, OnAdFinished);
         }
 
-        public void AdsUpgrade(bool finished)
+        public void OnAdFinished(bool finished)
         {
             if (finished)
             {
@@ -105,9 +105,7 @@ namespace GalaxyMerge.View.UI
 
             if (_timeAdded)
             {
-                float multiplier = DamageBoosterManager.Instance.CurrentMultiplier;
-                
-                SideBarMessage.Instance.ShowMessage("X" + multiplier, 3f, 140f);
+                SideBarMessage.Instance.ShowMessage("X" + DamageBoosterManager.Instance.CurrentMultiplier, 3f, 140f);
                 _timeAdded = false;
             }
         }
@@ -115,15 +113,15 @@ namespace GalaxyMerge.View.UI
         private IEnumerator AddTimeCoroutine(float timeToAdd)
         {
             float currTime = DamageBoosterManager.Instance.CurrentTime;
-            float tempTimeToAdd = timeToAdd;
+            float remainingTime = timeToAdd;
 
-            while (tempTimeToAdd > 0)
+            while (remainingTime > 0)
             {
-                float step = Mathf.Min(timeToAdd * Time.deltaTime, tempTimeToAdd);
+                float step = Mathf.Min(timeToAdd * Time.deltaTime, remainingTime);
                 currTime += step;
                 DamageBoosterManager.Instance.CurrentTime += step;
 
-                tempTimeToAdd -= step;
+                remainingTime -= step;
 
                 _damageBar.fillAmount = currTime / x3start;
 

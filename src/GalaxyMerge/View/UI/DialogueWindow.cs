@@ -45,16 +45,13 @@ namespace GalaxyMerge.View.UI
         {
             yield return new WaitForSeconds(_fadeTime);
 
-            Vector3 pos = _character.transform.position;
-
-            pos.x = _targetX;
             _character.transform.position = Rect.position + _charPos;
 
             float t = 0;
 
             while (t < _fadeTime)
             {
-                pos = Rect.position + _charPos;
+                Vector3 pos = Rect.position + _charPos;
 
                 float t1 = _hideCurve.Evaluate(t / _fadeTime);
 

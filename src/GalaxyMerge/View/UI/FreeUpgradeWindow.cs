@@ -60,7 +60,7 @@ namespace GalaxyMerge.View.UI
 
         public void OnUpgradeForAdClick()
         {
-            Swift.Ads.Ad.Show(Swift.Ads.AdType.Rewarded, AdPlaces.FreePlaneUpgrade, (Action<bool>)AdsUpgrade);
+            Swift.Ads.Ad.Show(Swift.Ads.AdType.Rewarded, AdPlaces.FreePlaneUpgrade, OnAdFinished);
         }
 
         protected override void OnHide()
@@ -76,7 +76,7 @@ namespace GalaxyMerge.View.UI
             AircraftController.Instance.Merger.CanDrag = true;
         }
 
-        public void AdsUpgrade(bool finished)
+        public void OnAdFinished(bool finished)
         {
             if (finished)
             {

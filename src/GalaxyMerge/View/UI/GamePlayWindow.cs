@@ -33,13 +33,13 @@ namespace GalaxyMerge.View.UI
             Parallax.Instance.OnPlanetsDisappear += Show;
         }
 
-        public void EnableAllButtons(bool locked)
+        public void EnableAllButtons(bool interactable)
         {
-            DamageBoosterButton.interactable = locked;
-            ShopButton.interactable = locked;
-            TimewarpButton.interactable = locked;
-            HidehangarButton.interactable = locked;
-            DailyLoginButton.interactable = locked;
+            DamageBoosterButton.interactable = interactable;
+            ShopButton.interactable = interactable;
+            TimewarpButton.interactable = interactable;
+            HidehangarButton.interactable = interactable;
+            DailyLoginButton.interactable = interactable;
         }
 
         protected override Type GetWindowType()

@@ -1,6 +1,6 @@
 using GalaxyMerge.Configs;
 using GalaxyMerge.Managers;
-using AdsDataContainer = GalaxyMerge.Profile.AdsData;
+using GalaxyMerge.Profile;
 using GalaxyMerge.Utils;
 using ZalraTia;
 using System;
@@ -32,7 +32,7 @@ namespace GalaxyMerge.View.UI
             GetComponentInChildren<ScrollRect>().verticalNormalizedPosition = 1;
             MergeController.Instance.CanDrag = false;
 
-            if (AdsDataContainer.Data.adsDisabled)
+            if (AdsData.Data.adsDisabled)
             {
                 Items.Find(i => i.Item.InappType == InappType.NoAds).gameObject.SetActive(false);
             }

@@ -1,7 +1,6 @@
 using GalaxyMerge.Configs;
 using GalaxyMerge.Controllers;
 using GalaxyMerge.Managers;
-using ShopDataContainer = GalaxyMerge.Profile.ShopData;
 using GalaxyMerge.Utils;
 using System;
 using System.Collections;
@@ -172,8 +171,7 @@ namespace GalaxyMerge.View.UI
                 from += step;
 
                 duration -= dt;
-                float val = from.DivideFloat(_maxAmount);
-                _earningsSlider.value = val;
+                _earningsSlider.value = from.DivideFloat(_maxAmount);
                 yield return null;
             }
 

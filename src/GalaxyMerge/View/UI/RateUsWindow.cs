@@ -1,6 +1,5 @@
 using GalaxyMerge.Managers;
-using GlobalDataContainer = GalaxyMerge.Profile.GlobalData;
-using ShopDataContainer = GalaxyMerge.Profile.ShopData;
+using GalaxyMerge.Profile;
 using GalaxyMerge.Utils;
 using System;
 using System.Collections.Generic;
@@ -45,14 +44,14 @@ namespace GalaxyMerge.View.UI
 
         private void OnNewAircraftUnlock()
         {
-            var level = ShopDataContainer.Data.HighestAircraftLevel;
+            var level = ShopData.Data.HighestAircraftLevel;
             
             switch(level)
             {
                 case 10:
                 case 15:
                 case 20:
-                    if (GlobalDataContainer.Data.RatedApp == false)
+                    if (GlobalData.Data.RatedApp == false)
                     {
                         Show();
                     }
@@ -103,8 +102,8 @@ namespace GalaxyMerge.View.UI
         private void Vote()
         {
             Application.OpenURL("https://play.google.com/store/apps/details?id=" + Application.identifier);
-            GlobalDataContainer.Data.RatedApp = true;
-            GlobalDataContainer.Save();
+            GlobalData.Data.RatedApp = true;
+            GlobalData.Save();
         }
     }
 }

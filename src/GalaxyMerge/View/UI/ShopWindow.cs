@@ -106,9 +106,9 @@ namespace GalaxyMerge.View.UI
             bool freeWasTrue = _hasFreeItem;
 
             _hasFreeItem = false;
-            foreach (TI i in Items)
+            foreach (TI item in Items)
             {
-                if (i.CanBuyForFree())
+                if (item.CanBuyForFree())
                 {
                     _hasFreeItem = true;
 

@@ -128,19 +128,19 @@ namespace GalaxyMerge.View.UI
             // The previous state is kept so the animator changes only on a transition: false to
             // true turns "free" on, true to false turns it off, and an unchanged state leaves it
             // alone.
-            var wasSubscribed =  _hasFreeItem;
+            var hadFreeItem = _hasFreeItem;
             _hasFreeItem = false;
             foreach (var item in Items)
             {
                 if (!item.CanBuyForFree()) continue;
                 _hasFreeItem = true;
-                if (wasSubscribed)
+                if (hadFreeItem)
                     break;
                 _shopIconAnim.SetBool("free", true);
                 break;
             }
 
-            if (_hasFreeItem || !wasSubscribed)
+            if (_hasFreeItem || !hadFreeItem)
                 return;
             _shopIconAnim.SetBool("free", false);
         }

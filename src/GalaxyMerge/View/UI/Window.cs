@@ -109,10 +109,10 @@ namespace GalaxyMerge.View.UI
 
         public static void Hide<T>() where T : Window
         {
-            T id = WindowsManager.Instance.GetWindow<T>();
-            if (id != null)
+            T window = WindowsManager.Instance.GetWindow<T>();
+            if (window != null)
             {
-                id.Hide();
+                window.Hide();
             }
         }
 
@@ -242,13 +242,13 @@ namespace GalaxyMerge.View.UI
         public virtual void Show()
         {
             AllWindows.RemoveAll(w => w == null);
-            foreach (Window area in AllWindows)
+            foreach (Window other in AllWindows)
             {
-                if (area != this && !area.Stackable && !Stackable)
+                if (other != this && !other.Stackable && !Stackable)
                 {
-                    if (area.IsShown)
+                    if (other.IsShown)
                     {
-                        area.Hide();
+                        other.Hide();
                     }
                 }
             }
