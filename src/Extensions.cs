@@ -90,19 +90,19 @@ public static class Extensions
             return valueString;
         }
 
-        // The leading group holds 1 to 3 digits. With 7 digits, loops is 1 and num is 3, so
+        // The leading group holds 1 to 3 digits. With 7 digits, leadLength is 1 and groupCount is 3, so
         // 1234567 becomes "1" plus the next digit "2", giving "1,2M".
-        var loops = digits % 3;
-        if (loops == 0) loops = 3;
-        var num = Mathf.CeilToInt(digits / 3f);
-        var a1 = valueString.Substring(0, loops);
-        var a2 = valueString.Substring(loops, 1);
-        var num1 = int.Parse(a2);
+        var leadLength = digits % 3;
+        if (leadLength == 0) leadLength = 3;
+        var groupCount = Mathf.CeilToInt(digits / 3f);
+        var leadDigits = valueString.Substring(0, leadLength);
+        var nextDigit = valueString.Substring(leadLength, 1);
+        var nextDigitValue = int.Parse(nextDigit);
         string retString;
         if (addPlus)
-            retString = num1 == 0 ? "+" + a1 + GetStringModifier(num) : "+" + a1 + "," + a2 + GetStringModifier(num);
+            retString = nextDigitValue == 0 ? "+" + leadDigits + GetStringModifier(groupCount) : "+" + leadDigits + "," + nextDigit + GetStringModifier(groupCount);
         else
-            retString = num1 == 0 ? a1 + GetStringModifier(num) : a1 + "," + a2 + GetStringModifier(num);
+            retString = nextDigitValue == 0 ? leadDigits + GetStringModifier(groupCount) : leadDigits + "," + nextDigit + GetStringModifier(groupCount);
 
         if (!addPlus)
             CachedBigIntegers.Add(value, retString);
@@ -125,19 +125,19 @@ public static class Extensions
 			return valueString;
         }
 
-        var loops = digits % 3;
-        if (loops == 0) loops = 3;
-        var num = Mathf.CeilToInt(digits / 3f);
-        var a1 = valueString.Substring(0, loops);
-        var a2 = valueString.Substring(loops, 1);
-        var num1 = int.Parse(a2);
+        var leadLength = digits % 3;
+        if (leadLength == 0) leadLength = 3;
+        var groupCount = Mathf.CeilToInt(digits / 3f);
+        var leadDigits = valueString.Substring(0, leadLength);
+        var nextDigit = valueString.Substring(leadLength, 1);
+        var nextDigitValue = int.Parse(nextDigit);
         string retString;
         // One digit after the comma is kept, truncated, not rounded. A zero digit is dropped, so
         // 1000 and 1099 both give "1K".
         if (addPlus)
-            retString = num1 == 0 ? "+" + a1 + GetStringModifier(num) : "+" + a1 + "," + a2 + GetStringModifier(num);
+            retString = nextDigitValue == 0 ? "+" + leadDigits + GetStringModifier(groupCount) : "+" + leadDigits + "," + nextDigit + GetStringModifier(groupCount);
         else
-            retString = num1 == 0 ? a1 + GetStringModifier(num) : a1 + "," + a2 + GetStringModifier(num);
+            retString = nextDigitValue == 0 ? leadDigits + GetStringModifier(groupCount) : leadDigits + "," + nextDigit + GetStringModifier(groupCount);
 
 		if(!addPlus)
 			CachedBigIntegers.Add(value, retString);
@@ -157,14 +157,14 @@ public static class Extensions
             return valueString;
         }
 
-        var loops = digits % 3;
-        if (loops == 0) loops = 3;
-        var num = Mathf.CeilToInt(digits / 3f);
-        var a1 = valueString.Substring(0, loops);
-        var a2 = valueString.Substring(loops, 1);
-        var num1 = int.Parse(a2);
+        var leadLength = digits % 3;
+        if (leadLength == 0) leadLength = 3;
+        var groupCount = Mathf.CeilToInt(digits / 3f);
+        var leadDigits = valueString.Substring(0, leadLength);
+        var nextDigit = valueString.Substring(leadLength, 1);
+        var nextDigitValue = int.Parse(nextDigit);
         // Unlike the other formatters, this one keeps a zero digit, so 1000 gives "1,0K".
-        string retString = num1 == 0 ? a1 + ",0" + GetStringModifier(num) : a1 + "," + a2 + GetStringModifier(num);
+        string retString = nextDigitValue == 0 ? leadDigits + ",0" + GetStringModifier(groupCount) : leadDigits + "," + nextDigit + GetStringModifier(groupCount);
 
         CachedFracturedBigIntegers.Add(value, retString);
         return retString;
@@ -252,14 +252,12 @@ public static class Extensions
     public static float ToAngle2D(this Vector2 v)
     {
         // Subtracting 90 gives straight up (0, 1) an angle of 0 and right (1, 0) an angle of -90.
-        float angle = Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg - 90;
-        return angle;
+        return Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg - 90;
     }
 
     public static float ToAngle2D(this Vector3 v)
     {
-        float angle = Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg - 90;
-        return angle;
+        return Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg - 90;
     }
 
     /// <summary>

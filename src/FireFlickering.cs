@@ -13,7 +13,7 @@ public class FireFlickering : MonoBehaviour
     private SpriteRenderer _sprite;
     private Transform _transform;
     private float _alphaChangeTime;
-    private float _alphaChangeRate;
+    private float _alphaChangeInterval;
 
     private float _targetScale;
 
@@ -25,9 +25,9 @@ public class FireFlickering : MonoBehaviour
 
     private void Update()
     {
-        if (Time.time - _alphaChangeTime >= _alphaChangeRate)
+        if (Time.time - _alphaChangeTime >= _alphaChangeInterval)
         {
-            _alphaChangeRate = Random.Range(0.05f, 0.2f);
+            _alphaChangeInterval = Random.Range(0.05f, 0.2f);
             _targetAlpha = 0.75f + Random.Range(-0.25f, 0.25f);
             _alphaChangeTime = Time.time;
             _targetScale = Random.Range(0.8f, 1);

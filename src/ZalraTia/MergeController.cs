@@ -393,11 +393,11 @@ namespace ZalraTia
         /// Matches on Info.Index rather than list position, so the result does not depend on the
         /// current order of _slots.
         /// </summary>
-        public Slot GetSlot(int column)
+        public Slot GetSlot(int index)
         {
             foreach (Slot slot in _slots)
             {
-                if (slot.Info.Index == column)
+                if (slot.Info.Index == index)
                 {
                     return slot;
                 }
@@ -609,12 +609,12 @@ namespace ZalraTia
                     {
                         _draggingContainer.StopDragging();
 
-                        _listener.OnItemActivated(_draggingContainer.Item, out bool isBuy);
+                        _listener.OnItemActivated(_draggingContainer.Item, out bool activated);
 
-                        // When the listener reports isBuy, the item is left out of its slot and
+                        // When the listener reports activated, the item is left out of its slot and
                         // the drag is cleared directly, so OnItemReturnedToSlot is not sent;
                         // otherwise the drag ends as an ordinary return.
-                        if (isBuy)
+                        if (activated)
                         {
                             OnItemActivated?.Invoke(_draggingContainer.Item);
                             BuyButton.gameObject.SetActive(true);
@@ -791,10 +791,9 @@ namespace ZalraTia
                     // moves to the dragged one's old slot. Dropping on the item's own slot ends up
                     // here too, because CanMerge rejects an item paired with itself, so the item
                     // is simply placed back.
-                    MergingItemContainer oldA = slot.ItemContainer;
                     Slot oldSlot = _draggingContainer.Slot;
                     slot.Place(_draggingContainer);
-                    oldSlot.Place(oldA);
+                    oldSlot.Place(b);
                 }
             }
         }

@@ -27,16 +27,16 @@ namespace ZalraTia {
             EnableLevelText(false);
         }
 
-        public void Place(MergingItemContainer item) {
-            item.Item.Ghost.SetParent(transform);
-            item.Item.Ghost.gameObject.SetActive(true);
+        public void Place(MergingItemContainer container) {
+            container.Item.Ghost.SetParent(transform);
+            container.Item.Ghost.gameObject.SetActive(true);
 
-            item.Item.Ghost.localPosition = Vector3.zero;
+            container.Item.Ghost.localPosition = Vector3.zero;
 
-            ItemContainer = item;
+            ItemContainer = container;
             ItemContainer.Slot = this;
 
-            item.Item.Slot = Info;
+            container.Item.Slot = Info;
 
             if (_alphaChangingRoutine != null)  {
                 SwiftRoutine.Stop(_alphaChangingRoutine);
@@ -49,7 +49,7 @@ namespace ZalraTia {
                 }
             );
 
-            EnableLevelText(!item.Locked);		
+            EnableLevelText(!container.Locked);		
         }
 
         public void RemoveContainer() {

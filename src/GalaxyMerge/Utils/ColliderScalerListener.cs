@@ -6,7 +6,7 @@ namespace GalaxyMerge.Utils
     {
         public override void OnScale(float oldSize, float newSize)
         {
-            var scale = (float) newSize / (float) oldSize;
+            var scale = newSize / oldSize;
             GetComponent<BoxCollider2D>().transform.localScale *= scale;
         }
     }

@@ -84,12 +84,11 @@ namespace GalaxyMerge.Utils
                 return false;
             }
             
-            var newValue = new FloatRange()
+            result = new FloatRange()
             {
                 Min = min,
                 Max = max
             };
-            result = newValue;
             return true;
         }
 
