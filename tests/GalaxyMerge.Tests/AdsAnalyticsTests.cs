@@ -9,7 +9,7 @@ using Xunit;
 
 namespace GalaxyMerge.Tests
 {
-    /// <summary>Ads through Swift.Ads and the Google Mobile Ads stand-in, and J31 (analytics).</summary>
+    /// <summary>Ads through Swift.Ads and the Google Mobile Ads stand-in and analytics.</summary>
     public class AdsAnalyticsTests
     {
         private static int Count(string line) => Debug.Lines.Count(l => l.Contains(line));
@@ -90,7 +90,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J31_TheProvidersStartAndAnUpgradeBoughtReachesTheirLogs()
+        public void TheProvidersStartAndAnUpgradeBoughtReachesTheirLogs()
         {
             var game = new TestGame();
             Assert.Equal(1, Count("FabricAnalytics Init"));

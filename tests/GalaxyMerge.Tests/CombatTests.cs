@@ -15,7 +15,7 @@ using KeyCode = UnityEngine.KeyCode;
 
 namespace GalaxyMerge.Tests
 {
-    /// <summary>J12–J16: waves, guns and gold, the boss, manual flight, flying boosters, the damage booster.</summary>
+    /// <summary>Waves, guns and gold, the boss, manual flight, flying boosters, the damage booster.</summary>
     public class CombatTests
     {
         private static readonly Dictionary<bool, string> Profiles = new Dictionary<bool, string>();
@@ -73,7 +73,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J12_TheFightingPlaneKillsTheWaveForItsHpInGoldWhileEnemiesShootBack()
+        public void TheFightingPlaneKillsTheWaveForItsHpInGoldWhileEnemiesShootBack()
         {
             var game = Veteran(strong: true);
             SendToBattle(game);
@@ -93,7 +93,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J13_TheBossKilledInTimeSwitchesTheZoneAndRaisesTheMultiplier()
+        public void TheBossKilledInTimeSwitchesTheZoneAndRaisesTheMultiplier()
         {
             var game = Veteran(strong: true);
             AtTheBoss();
@@ -110,7 +110,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J13_TheBossNotKilledInTimeFliesAwayAndTheWavesFallBack()
+        public void TheBossNotKilledInTimeFliesAwayAndTheWavesFallBack()
         {
             var game = Veteran();
             AtTheBoss();
@@ -126,7 +126,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J14_WithTheHangarHiddenOnePlaneIsSteeredWithBoostedDamage()
+        public void WithTheHangarHiddenOnePlaneIsSteeredWithBoostedDamage()
         {
             var game = Veteran();
             var plane = SendToBattle(game);
@@ -150,7 +150,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J15_AFlyingBoosterTappedAndWatchedForIsActivated()
+        public void AFlyingBoosterTappedAndWatchedForIsActivated()
         {
             var game = Veteran(strong: true);
             BoosterData.Data.LastSpawnTime = DateTime.Now.AddSeconds(-GlobalConfigManager.Main.BoosterSpawnFrequency).ToString();
@@ -172,7 +172,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J16_DamageBoosterDoublesForAnAdTriplesForGemsAndNeedsTheGems()
+        public void DamageBoosterDoublesForAnAdTriplesForGemsAndNeedsTheGems()
         {
             var game = Veteran();
             game.Run("click MergeController.OnBuyClick");
@@ -199,7 +199,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J16_DamageBoosterBoughtTimeIsKeptWhenTheWindowClosesAtOnce()
+        public void DamageBoosterBoughtTimeIsKeptWhenTheWindowClosesAtOnce()
         {
             var game = Veteran();
             game.Run("tap DamageBoosterButton", "wait 1", "tap DamageBoosterWindow/GemButton", "tap DamageBoosterWindow/CloseButton", "wait 2");
@@ -207,7 +207,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void Rule_TheWaveHpTimesTheMultiplierIsSplitAmongItsEnemies()
+        public void TheWaveHpTimesTheMultiplierIsSplitAmongItsEnemies()
         {
             var game = Veteran();
             WaveData.Data.DifficultWaveMultiplier = 1;
@@ -225,7 +225,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void Rule_AWaveSpawnsItsConfiguredAmountAndAllItsHpAlsoWithUnderTwoHpAnEnemy()
+        public void AWaveSpawnsItsConfiguredAmountAndAllItsHpAlsoWithUnderTwoHpAnEnemy()
         {
             var game = Veteran();
             WaveConfig config = WaveConfigManager.Instance.Items[0];
@@ -242,7 +242,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void Rule_ABossWaveOfTwoKeepsTheFightingPlaneInItsArrangement()
+        public void ABossWaveOfTwoKeepsTheFightingPlaneInItsArrangement()
         {
             var game = Veteran();
             AtTheBoss();
@@ -255,7 +255,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void Rule_AProjectilePickedAgainBeforeThePhysicsStepIsListedOnce()
+        public void AProjectilePickedAgainBeforeThePhysicsStepIsListedOnce()
         {
             var game = Veteran();
             ProjectileController projectiles = ProjectileController.Instance;
@@ -270,7 +270,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void Rule_ATimedBoosterRaisesTheDamageUntilItExpires()
+        public void ATimedBoosterRaisesTheDamageUntilItExpires()
         {
             var game = Veteran();
             game.Run("click MergeController.OnBuyClick");
@@ -288,7 +288,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void Rule_UpgradeAndCritMultipliersApplyToTheDamage()
+        public void UpgradeAndCritMultipliersApplyToTheDamage()
         {
             var game = Veteran(strong: true);
             game.Run("click MergeController.OnBuyClick", "wait " + (GlobalConfigManager.Main.WaveStartDelay + 1));
@@ -310,7 +310,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J12_HigherLevelsFireLasersRailGunsAndSpheresThatHitTheEnemies()
+        public void HigherLevelsFireLasersRailGunsAndSpheresThatHitTheEnemies()
         {
             // Each plane alone (together the strongest one-shots every enemy); a gun (a sphere) keeps the time of its last hit.
             foreach ((int level, Type part, string lastHit) in new[] { (8, typeof(LaserGun), "_prevDamageTime"),
@@ -329,7 +329,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J12_ARocketSplashSharesItsWholeDamageAmongTheEnemiesItHits()
+        public void ARocketSplashSharesItsWholeDamageAmongTheEnemiesItHits()
         {
             var game = Veteran();
             game.Run("wait " + (GlobalConfigManager.Main.WaveStartDelay + 1));
@@ -343,7 +343,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J12_TheSpheresOfASphereGunCircleEvenlySpaced()
+        public void TheSpheresOfASphereGunCircleEvenlySpaced()
         {
             var game = Veteran(strong: true);
             AircraftController.Instance.BuyAircraft(AircraftConfigManager.Instance.GetByLevel(16));

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace GalaxyMerge.Tests
 {
-    // Config assets from Resources, and sheet downloads (J32) from a sheet service on loopback.
+    // Config assets from Resources, and sheet downloads from a sheet service on loopback.
     public class ConfigTests : IDisposable
     {
         public ConfigTests()

@@ -14,7 +14,7 @@ using ZalraTia;
 namespace GalaxyMerge.Tests
 {
     /// <summary>
-    /// The hangar board (J2, J4–J11) on touch input through the host's commands. Past the tutorial a
+    /// The hangar board on touch input through the host's commands. Past the tutorial a
     /// game is one whose tutorial the cheat marked complete, restarted; a test that needs more than
     /// the starting gold takes the cheat's gold.
     /// </summary>
@@ -49,7 +49,7 @@ namespace GalaxyMerge.Tests
         private static AircraftBehaviour At(int index) => (AircraftBehaviour)Slot(index).ItemContainer?.Item;
 
         [Fact]
-        public void J11_AShuffledFreeSlotPickSeldomRepeatsTheLastOne()
+        public void AShuffledFreeSlotPickSeldomRepeatsTheLastOne()
         {
             new TestGame();
             int repeats = 0;
@@ -66,7 +66,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J2_BuyingTakesThePriceFillsAFreeSlotAndRaisesTheNextPrice()
+        public void BuyingTakesThePriceFillsAFreeSlotAndRaisesTheNextPrice()
         {
             var game = Veteran();
             AircraftConfig suggested = Shop.GetSuggestedToBuyAircraft();
@@ -82,7 +82,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J2_NothingIsBoughtWithTooLittleGoldOrNoFreeSlot()
+        public void NothingIsBoughtWithTooLittleGoldOrNoFreeSlot()
         {
             var game = Veteran();
             Buy(game, 2);
@@ -99,7 +99,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J4_TwoOfALevelMergeIntoTheNextAndANewLevelIsUnlocked()
+        public void TwoOfALevelMergeIntoTheNextAndANewLevelIsUnlocked()
         {
             var game = Veteran(rich: true);
             Buy(game, 2);
@@ -115,7 +115,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J4_AircraftOfDifferentLevelsSwapInsteadOfMerging()
+        public void AircraftOfDifferentLevelsSwapInsteadOfMerging()
         {
             var game = Veteran(rich: true);
             Buy(game, 2);
@@ -131,7 +131,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J5_AnAircraftMovesToAnEmptySlot()
+        public void AnAircraftMovesToAnEmptySlot()
         {
             var game = Veteran();
             Buy(game, 1);
@@ -146,7 +146,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J6_AnAircraftDroppedOnTheBattleAreaFliesUpAndFights()
+        public void AnAircraftDroppedOnTheBattleAreaFliesUpAndFights()
         {
             var game = Veteran();
             Buy(game, 1);
@@ -162,7 +162,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J7_AFighterComesBackWhenItsSlotIsTappedOrItIsGrabbed()
+        public void AFighterComesBackWhenItsSlotIsTappedOrItIsGrabbed()
         {
             var game = Veteran(rich: true);
             Buy(game, 2);
@@ -181,7 +181,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J8_TheFifthFighterIsBoughtForGemsOrARewardedAd()
+        public void TheFifthFighterIsBoughtForGemsOrARewardedAd()
         {
             var game = Veteran(rich: true);
             Buy(game, 5);
@@ -204,7 +204,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J9_SellingPaysItsShareOfThePriceAndSavesTheProfile()
+        public void SellingPaysItsShareOfThePriceAndSavesTheProfile()
         {
             var game = Veteran();
             Buy(game, 1);
@@ -223,7 +223,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J10_ABoxOpensWhenTapped()
+        public void ABoxOpensWhenTapped()
         {
             var game = Veteran();
             Shop.SetLastFreeDropTime(Time.time - GlobalConfigManager.Main.FreeDropFrequency);
@@ -239,7 +239,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J11_AFreeBoxedAircraftDropsEveryFreeDropFrequencySeconds()
+        public void AFreeBoxedAircraftDropsEveryFreeDropFrequencySeconds()
         {
             var game = Veteran();
             float frequency = GlobalConfigManager.Main.FreeDropFrequency;

@@ -15,7 +15,7 @@ using Xunit;
 namespace GalaxyMerge.Tests
 {
     /// <summary>
-    /// J19 offline earnings, J20 daily login, J29 local notifications, J30 rate us: played, quit, the
+    /// Offline earnings, daily login, local notifications, rate us: played, quit, the
     /// saved dates moved back in the PlayerPrefs file (hours passing), started again.
     /// </summary>
     public class ReturningPlayerTests
@@ -29,7 +29,7 @@ namespace GalaxyMerge.Tests
         });
 
         [Fact]
-        public void J19_OfflineEarningsShownOnReturnAddedToGoldOnCloseDoubledByAnAd()
+        public void OfflineEarningsShownOnReturnAddedToGoldOnCloseDoubledByAnAd()
         {
             var game = new TestGame(Returning(2));
             BigInteger gold = ShopManager.Instance.Gold;
@@ -69,7 +69,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J20_DailyLoginClaimGivesTheDayRewardThenTheStreakGems()
+        public void DailyLoginClaimGivesTheDayRewardThenTheStreakGems()
         {
             var game = new TestGame(Returning(0));
             BigInteger gold = ShopManager.Instance.Gold, gems = ShopManager.Instance.Gems;
@@ -124,7 +124,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J29_LeavingSchedulesTheThreeNotificationsKeptInTheProfile()
+        public void LeavingSchedulesTheThreeNotificationsKeptInTheProfile()
         {
             var game = new TestGame(Returning(0));
             game.Run("quit");
@@ -150,7 +150,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J30_RateUsAfterUnlockingLevel10_FourStarsOpenTheStorePage()
+        public void RateUsAfterUnlockingLevel10_FourStarsOpenTheStorePage()
         {
             var game = new TestGame(Returning(0));
             ShopData.Data.HighestAircraftLevel = 9;

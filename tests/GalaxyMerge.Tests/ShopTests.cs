@@ -14,7 +14,8 @@ using Xunit;
 namespace GalaxyMerge.Tests
 {
     /// <summary>
-    /// Shops and currencies: J3, J17, J18, J21, J22, J23 and the HUD's gold and gems, then the purchase
+    /// Shops and currencies: the aircraft shop, upgrades, time warp, the free upgrade offer, in-app
+    /// purchases, the interstitial after the shop and the HUD's gold and gems, then the purchase
     /// guards (too little currency, a locked level, an ad not ready).
     /// </summary>
     public class ShopTests
@@ -34,7 +35,7 @@ namespace GalaxyMerge.Tests
         private static int Interstitials => Debug.Lines.Count(l => l.Contains("[Ads] interstitial shown"));
 
         [Fact]
-        public void J3_AnUnlockedLevelIsBoughtForGoldAndArrivesInABox()
+        public void AnUnlockedLevelIsBoughtForGoldAndArrivesInABox()
         {
             var game = Veteran(1);
             game.Run("tap GamePlayWindow/ShopButton", "tap AircraftGoldPurchaseMethod/BuyButton", "wait 0.5");
@@ -51,7 +52,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J3_AnUnlockedLevelNotSoldForGoldIsBoughtForItsGemsAndArrivesInABox()
+        public void AnUnlockedLevelNotSoldForGoldIsBoughtForItsGemsAndArrivesInABox()
         {
             var game = Veteran(3);
             game.Run("tap GamePlayWindow/ShopButton", "tap AircraftGemsPurchaseMethod/BuyButton", "wait 0.5");
@@ -69,7 +70,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J3_AfterTheCooldownTheOfferedAircraftIsFreeForARewardedAd()
+        public void AfterTheCooldownTheOfferedAircraftIsFreeForARewardedAd()
         {
             var game = Veteran(2);
             ShopData.Data.LastAircraftForAdWatchTime = DateTime.Now.AddMinutes(-1).ToString();
@@ -84,7 +85,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J17_AnUpgradeOfEachOfTheFiveTypesIsBoughtForGoldAndApplies()
+        public void AnUpgradeOfEachOfTheFiveTypesIsBoughtForGoldAndApplies()
         {
             var game = Veteran(1);
             game.Run("click CheatsWindow.AddGold", "tap GamePlayWindow/ShopButton", "tap UpgradesWindow/UpgradesTab");
@@ -107,7 +108,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J18_ATimewarpCostsItsGemsAndGivesItsHoursOfEarningsAtOnce()
+        public void ATimewarpCostsItsGemsAndGivesItsHoursOfEarningsAtOnce()
         {
             var game = Veteran(1);
             game.Run("click MergeController.OnBuyClick", "wait 0.5", "drag Slot0 BattleArea", "wait 0.5", "click CheatsWindow.AddGems");
@@ -125,7 +126,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J21_ABoughtAircraftComesWithTheFreeUpgradeOfferAndGemsUpgradeIt()
+        public void ABoughtAircraftComesWithTheFreeUpgradeOfferAndGemsUpgradeIt()
         {
             var game = Veteran(3);
             game.Run("click CheatsWindow.AddGold", "tap GamePlayWindow/ShopButton", "tap AircraftGoldPurchaseMethod/BuyButton", "wait 0.5");
@@ -143,7 +144,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J22_InappRowsShowTheirPricesAndAnUnpaidPurchaseGivesNothing()
+        public void InappRowsShowTheirPricesAndAnUnpaidPurchaseGivesNothing()
         {
             var game = Veteran(1);
             game.Run("tap GamePlayWindow/IapButton", "wait 0.5");
@@ -159,7 +160,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J22_APaidPurchaseAddsGemsOrTurnsInterstitialsOff()
+        public void APaidPurchaseAddsGemsOrTurnsInterstitialsOff()
         {
             var game = Veteran(1);
             game.Run("tap GamePlayWindow/IapButton", "wait 0.5");
@@ -188,7 +189,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J23_EveryNthShopCloseShowsAnInterstitial_NoneOverTheFreeUpgradeOffer()
+        public void EveryNthShopCloseShowsAnInterstitial_NoneOverTheFreeUpgradeOffer()
         {
             var game = Veteran(3);
             int shown = Interstitials, every = GlobalConfigManager.Main.ShopOpensToShowInterstitial;

@@ -7,11 +7,11 @@ using Xunit;
 
 namespace GalaxyMerge.Tests
 {
-    /// <summary>J1 (start) and J33 (the profile saved at quit and loaded at the next start).</summary>
+    /// <summary>The start and the profile saved at quit and loaded at the next start.</summary>
     public class StartTests
     {
         [Fact]
-        public void J1_StartShowsTheHudAndTheTutorialThenTheFirstWaveBegins()
+        public void StartShowsTheHudAndTheTutorialThenTheFirstWaveBegins()
         {
             var game = new TestGame();
 
@@ -26,7 +26,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J1_WithTheTutorialDoneTheHudShowsTheBalancesAndTheFirstWaveBeginsAfterTheStartDelay()
+        public void WithTheTutorialDoneTheHudShowsTheBalancesAndTheFirstWaveBeginsAfterTheStartDelay()
         {
             var game = TestGame.PastTheTutorial(first => ShopManager.Instance.Gems = 0);
             Assert.False(Window.Get<DialogueWindow>().IsShown);
@@ -39,7 +39,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J1_AProfileWithMoreAircraftThanSlotsLoadsThoseThatFit()
+        public void AProfileWithMoreAircraftThanSlotsLoadsThoseThatFit()
         {
             var game = TestGame.PastTheTutorial();
             for (int i = 0; i < 13; i++)
@@ -54,7 +54,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J33_TheProfileSavedAtQuitIsLoadedAtTheNextStart()
+        public void TheProfileSavedAtQuitIsLoadedAtTheNextStart()
         {
             var game = new TestGame();
             Window.Get<CheatsWindow>().MarkTutorialCompleted();

@@ -14,7 +14,7 @@ using ZalraTia;
 
 namespace GalaxyMerge.Tests
 {
-    /// <summary>J27 (the tutorial's 13 steps, saved and resumed) and J28 (the idle hints after it).</summary>
+    /// <summary>The tutorial's 13 steps, saved and resumed, and the idle hints after it.</summary>
     public class TutorialTests
     {
         private static Transform Finger => TutorialController.Instance.transform.Find("Finger");
@@ -49,7 +49,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J27_ANewGamePlaysStepsOneToEightAndARestartResumesStepNine()
+        public void ANewGamePlaysStepsOneToEightAndARestartResumesStepNine()
         {
             var game = new TestGame();
             Assert.Equal("Welcome aboard, new Captain, nya!", Dialogue);
@@ -86,7 +86,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J27_TheFingerHintComesBackWhenAWindowOpenedDuringItCloses()
+        public void TheFingerHintComesBackWhenAWindowOpenedDuringItCloses()
         {
             var game = new TestGame();
             game.Run("tap DialogueWindow/CloseButton", "wait 1.5", "tap SettingsButton", "wait 1");
@@ -98,7 +98,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J27_BeforeStepEightNothingIsSavedAndARestartBeginsAgain()
+        public void BeforeStepEightNothingIsSavedAndARestartBeginsAgain()
         {
             var game = new TestGame();
             game.Run("tap DialogueWindow/CloseButton", "wait 1", "tap BuyButton", "wait 2", "drag Slot5 Slot6", "wait 2",
@@ -111,7 +111,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J27_StepsNineToThirteenFromASavedStepEightCompleteTheTutorial()
+        public void StepsNineToThirteenFromASavedStepEightCompleteTheTutorial()
         {
             // A profile saved at step 8 with two strong planes (steps 1-8 are played in the test above).
             var game = new TestGame();
@@ -191,7 +191,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J28_AfterSixIdleSecondsTheFingerShowsAPairToMergeThenAPlaneToSendUpThenTheBuyButton()
+        public void AfterSixIdleSecondsTheFingerShowsAPairToMergeThenAPlaneToSendUpThenTheBuyButton()
         {
             var game = DoneTutorialWith(2);
             game.Run("wait 5");
@@ -213,7 +213,7 @@ namespace GalaxyMerge.Tests
         }
 
         [Fact]
-        public void J28_NoHintWhileAWindowIsShownOrThePlayerTouchesTheScreen()
+        public void NoHintWhileAWindowIsShownOrThePlayerTouchesTheScreen()
         {
             var game = DoneTutorialWith(2);
             game.Run("tap SettingsButton", "wait 10");
