@@ -90,8 +90,8 @@ public static class Extensions
             return valueString;
         }
 
-        // The leading group holds 1 to 3 digits. With 7 digits, leadLength is 1 and groupCount is 3, so
-        // 1234567 becomes "1" plus the next digit "2", giving "1,2M".
+        // The leading group holds 1 to 3 digits. With 7 digits, leadLength is 1 and groupCount is 3,
+        // so 1234567 becomes "1" plus the next digit "2", giving "1,2M".
         var leadLength = digits % 3;
         if (leadLength == 0) leadLength = 3;
         var groupCount = Mathf.CeilToInt(digits / 3f);
